@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class BringToFront : MonoBehaviour {
+
+	void OnEnable()
+	{
+		transform.SetAsLastSibling ();
+	}
+}
