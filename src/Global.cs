@@ -41,6 +41,13 @@ public class Global
 	public const int BLUEBOX = 5;			//蓝
 	public const int PURPLEBOX = 6;		//紫
 
+	//=============== 课程状态(词盒的另一名字) ===============
+	public const int LSTATUS_WHITE = WHITEBOX;
+	public const int LSTATUS_YELLOW = YELLOWBOX;
+	public const int LSTATUS_GREEN = GREENBOX;
+	public const int LSTATUS_BLUE = BLUEBOX;
+	public const int LSTATUS_COMPLETE = PURPLEBOX;
+
 	//=============== 词汇量 ===============
 	public const int FREE_BOOK_ID = 30001;//入门单词
 	public const int LEXICON_FREE = 3;

@@ -1391,6 +1391,7 @@ public class login : MonoBehaviour
 
     void OnTestClick()
     {
+        Application.LoadLevel("test");
     }
 
     IEnumerator UserActive()
@@ -2309,7 +2310,7 @@ public class login : MonoBehaviour
         }
         Global.User.HasLogin = true;
 
-        if (Global.User.IsFirstLogin)
+        if (Global.IsFirstLogin == 1)
         {
 			Application.LoadLevel("exammem");
         }
