@@ -1,0 +1,239 @@
+// Rules the study jobs rest on (issue 3): WordSort's queue and Global's record, due-day and bar readers,
+// joined as the program joins them: AppData filled by the real log-in from the server's .dat files and records.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using SimpleJSON;
+using UnityEngine;
+using Xunit;
+
+public class RulesTests : AppTest
+{
+	// A lesson of words 21..25 with hard word 23 and focus word 24, as login.cs builds one.
+	static AppData.LessonInfo Lesson(int bookType, int box, int loop)
+	{
+		AppData.LessonInfo l = new AppData.LessonInfo { LessonId = 103, BookId = 10001, BookType = bookType, BoxId = box, StudyLoop = loop };
+		for (int id = 21; id <= 25; id++)
+			l.WordList.Add(new AppData.LessonInfo.TinyWordInfo { WordId = id });
+		l.DifficultVocabulary.Add(23);
+		l.FocusList.Add(24);
+		return l;
+	}
+
+	static int[] Sorted(IEnumerable<int> ids) => ids.OrderBy(i => i).ToArray();
+
+	static AppData.LessonInfo.TinyWordInfo Word(AppData.LessonInfo l, int id) => l.WordList.First(w => w.WordId == id);
+
+	// The load book.cs and study.cs post before Global.LoadBookRecord.
+	static string LoadRecords()
+	{
+		JSONStr json = new JSONStr();
+		json.Add("act", "load");
+		json.Add("id", Global.User.UserId.ToString());
+		json.Add("pwd", Global.User.PassWord);
+		json.Add("book", Global.User.CurrentBookId.ToString());
+		return AppData.POST(Global.Server + "userstudy.php", json).text;
+	}
+
+	[Fact]
+	public void LoginPicksTheDueBlueLessonAndQueuesOnlyItsHardAndFocusWords()
+	{
+		LogIn();
+		AppData.LessonInfo lesson = Global.User.CurrentLesson;
+		Assert.Equal(102, lesson.LessonId);           // blue, studied 2 days ago: due before green 101
+		Assert.Equal(0, Global.GetStudyDays(lesson));
+		WordSort.InitWord(lesson, Global.User.TrueMemoryEngine);
+		Assert.Equal(new[] { 17, 19 }, Sorted(WordSort.GetQueue()));
+	}
+
+	[Fact]
+	public void NothingDueGivesTheFirstNewLessonInTheWhiteBox()
+	{
+		LogIn();
+		AppData.BelvotoNow = AppData.GetLessonById(101, 10001).StudyTime;   // the day 101 went green
+		Global.User.CurrentLesson = null;
+		Assert.Equal(1, Global.GetStudyDays(AppData.GetLessonById(102, 10001)));
+		AppData.SetLessonAbleStudy();
+		Assert.Equal(103, Global.User.CurrentLesson.LessonId);
+		Assert.Equal(Global.LSTATUS_WHITE, Global.User.CurrentLesson.BoxId);
+	}
+
+	[Theory]
+	[InlineData(0, Global.BLUEBOX, 0, false)]    // follow book: every word
+	[InlineData(1, Global.WHITEBOX, 0, false)]   // quick book, white/yellow: every word
+	[InlineData(1, Global.BLUEBOX, 0, true)]     // quick book, green/blue: hard and focus words only
+	[InlineData(0, Global.YELLOWBOX, 1, false)]  // own loop, up to yellow: every word
+	[InlineData(0, Global.GREENBOX, 1, true)]    // own loop, green/blue: hard and focus words only
+	public void FirstPassQueuesByBookTypeBoxAndLoop(int bookType, int box, int loop, bool hardOnly)
+	{
+		WordSort.InitWord(Lesson(bookType, box, loop), 0);
+		Assert.Equal(hardOnly ? new[] { 23, 24 } : new[] { 21, 22, 23, 24, 25 }, Sorted(WordSort.GetQueue()));
+	}
+
+	[Fact]
+	public void LaterPassQueuesEveryWordWithHardAndFocusWordsInFront()
+	{
+		AppData.LessonInfo lesson = Lesson(1, Global.BLUEBOX, 0);
+		lesson.CompleteWordList.Add(21);
+		WordSort.InitWord(lesson, 0);
+		List<int> q = WordSort.GetQueue();
+		Assert.Equal(new[] { 21, 22, 23, 23, 24, 24, 25 }, Sorted(q));
+		Assert.Equal(new[] { 23, 24 }, Sorted(q.Take(2)));
+	}
+
+	[Fact]
+	public void WrongAnswerComesBackWithinThreeWordsAndOnceMoreAtTheEndOnlyTheFirstTime()
+	{
+		AppData.LessonInfo lesson = Lesson(0, Global.WHITEBOX, 0);
+		lesson.DifficultVocabulary.Clear();
+		WordSort.InitWord(lesson, 0);
+		List<int> before = WordSort.GetQueue().ToList();
+		int a = before[0];
+		WordSort.SetResult(a, false);
+		List<int> q = WordSort.GetQueue();
+		Assert.Equal(before.Skip(1), q.Where(i => i != a));
+		Assert.Equal(a, q.Last());
+		Assert.InRange(q.IndexOf(a), 1, 3);
+		Assert.Equal(1, Word(lesson, a).WrongTimes);
+		Assert.Equal(new[] { a }, lesson.DifficultVocabulary);
+
+		while (WordSort.GetNextWord() != a)
+			WordSort.SetResult(WordSort.GetNextWord(), true);
+		WordSort.SetResult(a, false);                  // second mistake: back once, no extra copy
+		Assert.Equal(2, WordSort.WordNumAfter(a));
+		Assert.Equal(2, Word(lesson, a).WrongTimes);
+		Assert.Equal(new[] { a }, lesson.DifficultVocabulary);
+	}
+
+	[Fact]
+	public void WordIsRememberedAndConvertedOnceWhenItsLastCopyIsAnsweredRight()
+	{
+		AppData.LessonInfo lesson = Lesson(0, Global.WHITEBOX, 0);
+		WordSort.InitWord(lesson, 0);
+		int a = WordSort.GetNextWord();
+		WordSort.SetResult(a, false);
+		Assert.False(WordSort.IsWordRemember(a));
+		for (int w = WordSort.GetNextWord(); w != 0; w = WordSort.GetNextWord())
+		{
+			// study.cs's right answer
+			WordSort.SetResult(w, true);
+			if (WordSort.IsWordRemember(w))
+			{
+				lesson.CompleteWordList.Add(w);
+				Global.AddConverWord(w);
+			}
+			Global.AddConverWord(a);
+			Assert.Equal(WordSort.IsWordRemember(a), Global.User.ConvertWordList.Contains(a));
+		}
+		Assert.Equal(new[] { 21, 22, 23, 24, 25 }, Sorted(lesson.CompleteWordList));
+		Assert.Equal(new[] { 21, 22, 23, 24, 25 }, Sorted(Global.User.ConvertWordList));
+		Assert.Equal(5, Global.User.TodayConvertWord);
+		Assert.Equal(2, Word(lesson, a).RightTimes);
+		Assert.Equal(-1, WordSort.SetResult(a, true));
+	}
+
+	[Fact]
+	public void SavedLessonInProgressLoadsBackAsTheRecordLessonAndIsStudiedFirst()
+	{
+		LogIn();
+		AppData.LessonInfo lesson = AppData.GetLessonById(103, 10001);
+		lesson.BoxId = Global.LSTATUS_WHITE;
+		Global.User.CurrentLesson = lesson;
+		WordSort.InitWord(lesson, 0);
+		int a = WordSort.GetNextWord();
+		WordSort.SetResult(a, false);
+		int b = WordSort.GetNextWord();
+		WordSort.SetResult(b, true);
+		lesson.CompleteWordList.Add(b);
+		lesson.WordFocus(b);
+		Assert.Contains("\"error\":0", Global.SaveLessonRecord(0).text);
+
+		lesson.CompleteWordList.Clear();
+		lesson.DifficultVocabulary.Clear();
+		lesson.FocusList.Clear();
+		lesson.BoxId = 0;
+		Word(lesson, a).WrongTimes = Word(lesson, b).RightTimes = 0;
+		AppData.LessonInBox.Clear();
+		Global.User.CurrentLesson = null;
+		Assert.Equal(0, Global.LoadBookRecord(LoadRecords()));
+		Assert.Equal(Global.LSTATUS_WHITE, lesson.BoxId);
+		Assert.Equal(new[] { b }, lesson.CompleteWordList);
+		Assert.Equal(new[] { a }, lesson.DifficultVocabulary);
+		Assert.Equal(new[] { b }, lesson.FocusList);
+		Assert.Equal(1, Word(lesson, a).WrongTimes);
+		Assert.Equal(1, Word(lesson, b).RightTimes);
+		Assert.Equal(new[] { 101, 102, 103 }, AppData.LessonInBox.Select(t => t.lesson_id).OrderBy(i => i));
+		Assert.Same(lesson, Global.User.RecordLesson);
+		AppData.SetLessonAbleStudy();
+		Assert.Same(lesson, Global.User.CurrentLesson);
+	}
+
+	[Fact]
+	public void BookRecordKeepsTheFurthestOfRepeatedLessonsAndBuildsTheHardWordsLesson()
+	{
+		LogIn();
+		string row = "{{\"user_id\":\"1001\",\"book_id\":\"10001\",\"lesson_id\":\"{0}\",\"box_id\":\"{1}\",\"study_time\":\"2024-09-0{2} 10:00:00\","
+			+ "\"study_loop\":\"{3}\",\"complete_word\":\"all\",\"word_array\":\"\",\"word_mem\":\"\",\"word_status\":\"{4}\",\"lesson_timer\":\"60\"}}";
+		string reply = "{\"error\":0,\"lesson_list\":[" + string.Join(",",
+			string.Format(row, 101, 4, 1, 1, ""), string.Format(row, 101, 5, 2, 1, ""), string.Format(row, 101, 6, 3, 0, ""),
+			string.Format(row, 0, 2, 4, 0, "12,0,3,0;99,0,1,0;x;13,1,2,7;")) + "]}";
+		AppData.LessonInBox.Clear();
+		Assert.Equal(0, Global.LoadBookRecord(reply));
+		AppData.LessonInfo l101 = AppData.GetLessonById(101, 10001);
+		Assert.Equal(Global.BLUEBOX, l101.BoxId);
+		Assert.Equal(new DateTime(2024, 9, 2, 10, 0, 0), l101.StudyTime);
+		AppData.LessonInfo hard = AppData.GetLessonById(0, 10001);
+		Assert.Equal("初中英语七年级上册难点单词汇总", hard.LessonName);
+		Assert.Equal(new[] { 12, 13 }, hard.WordList.Select(w => w.WordId));   // unknown and broken items skipped
+		Assert.Equal(7, AppData.GetWordById(13).UseMemId);
+		Assert.Equal(new[] { 101, 0 }, AppData.LessonInBox.Select(t => t.lesson_id));
+		Assert.Null(Global.User.RecordLesson);
+
+		Assert.Equal(-1, Global.LoadBookRecord("{\"error\":-4}"));
+		Assert.Equal(-1, Global.LoadBookRecord(" "));
+		Global.User.RecordLesson = l101;
+		Assert.Equal(0, Global.LoadBookRecord("{\"error\":0,\"lesson_list\":[]}"));
+		Assert.Null(Global.User.RecordLesson);
+	}
+
+	[Fact]
+	public void EndBookAddsTheServersLessonWithItsWordStatus()
+	{
+		LogIn();
+		int count = AppData.LessonList.Count;
+		Assert.Equal(-1, Global.EndBook("{\"error\":-1}"));
+		Assert.Equal(-1, Global.EndBook(""));
+		Assert.Equal(count, AppData.LessonList.Count);
+		Assert.Equal(0, Global.EndBook("{\"error\":0,\"book_id\":\"10001\",\"lesson_id\":\"104\",\"box_id\":\"3\",\"study_loop\":\"2\","
+			+ "\"lesson_name\":\"复习\",\"word_status\":\"11,4,1,6;bad;15,2,0,9;\"}"));
+		AppData.LessonInfo l = AppData.LessonList.Last();
+		Assert.Equal(new object[] { 10001, 104, 3, 2, "复习" }, new object[] { l.BookId, l.LessonId, l.BoxId, l.StudyLoop, l.LessonName });
+		Assert.Equal(new[] { "11:4:1:6", "15:2:0:9" }, l.WordList.Select(w => w.WordId + ":" + w.RightTimes + ":" + w.WrongTimes + ":" + w.MemId));
+		Assert.Equal(6, AppData.GetWordById(11).UseMemId);
+	}
+
+	[Theory]
+	[InlineData(Global.GREENBOX, 0, 0, 1)]
+	[InlineData(Global.BLUEBOX, Global.BOOKTYPE_FOLLOW, 1, 1)]
+	[InlineData(Global.BLUEBOX, Global.BOOKTYPE_QUICK, 1, 0)]
+	[InlineData(Global.PURPLEBOX, Global.BOOKTYPE_QUICK, 8, -2)]
+	[InlineData(Global.YELLOWBOX, 0, 5, 0)]
+	[InlineData(Global.GREENBOX, 2, 0, 0)]
+	public void StudyDaysLeftByBoxAndBookType(int box, int bookType, int daysAgo, int left)
+	{
+		AppData.BelvotoNow = new DateTime(2024, 9, 10, 0, 30, 0);
+		AppData.LessonInfo lesson = new AppData.LessonInfo { BoxId = box, BookType = bookType, StudyTime = new DateTime(2024, 9, 10 - daysAgo, 23, 0, 0) };
+		Assert.Equal(left, Global.GetStudyDays(lesson));
+	}
+
+	[Fact]
+	public void UserBarsReadTheListAndKeepTheOldOnesOnAnErrorNumber()
+	{
+		Assert.Equal(0, Global.LoadUserBar("[{\"name\":\"词汇量\",\"value\":\"12.5\",\"rank\":\"3\",\"total\":\"40\"},{\"name\":\"专注度\",\"value\":80,\"rank\":1,\"total\":40}]"));
+		Assert.Equal(new[] { "词汇量 12.5 3/40", "专注度 80 1/40" }, Global.User.SheetBarList.Select(b => b.name + " " + b.value + " " + b.rank + "/" + b.total));
+		Assert.Equal(-1, Global.LoadUserBar("-4"));
+		Assert.Equal(2, Global.User.SheetBarList.Count);
+		Assert.Equal(-2, Global.LoadUserBar("<html>"));
+		Assert.Empty(Global.User.SheetBarList);
+	}
+}
