@@ -18,8 +18,11 @@ public static class Scenes
         ["tSen"] = typeof(Button), ["tWord"] = typeof(Button), ["pWord"] = typeof(Button), ["sA"] = typeof(Animator),
     };
 
-    // Objects that start hidden in the scenes: the web view TopSceneManager reveals and the modal panels.
-    static readonly HashSet<string> Hidden = new HashSet<string> { "webview", "modalPanelObject" };
+    // Objects that start hidden in the scenes: the web view TopSceneManager reveals, the modal panels and login's panels.
+    static readonly HashSet<string> Hidden = new HashSet<string> { "webview", "modalPanelObject", "pActive", "pForget", "pReg", "pTerm" };
+
+    // Audio sources the scenes give a clip (a named blank placeholder).
+    static readonly Dictionary<string, string> Clips = new Dictionary<string, string> { ["aWelcome"] = "audio/welcome" };
 
     public static void Install()
     {
@@ -64,6 +67,7 @@ public static class Scenes
                 f.SetValue(script, Add(holder, f.Name, t));
             else if (typeof(Object).IsAssignableFrom(t))
                 f.SetValue(script, Resources.Load(f.Name, t));
+            if (f.GetValue(script) is AudioSource a && Clips.TryGetValue(f.Name, out var clip)) a.clip = Resources.Load<AudioClip>(clip);
         }
         return go;
     }

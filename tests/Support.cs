@@ -4,6 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Reflection;
+using System.Reflection.Emit;
 using Microsoft.AspNetCore.Builder;
 using UnityEngine;
 using UnityEngine.UI;
@@ -22,7 +24,7 @@ public abstract class AppTest : IDisposable
 		Engine.Reset();
 		// the app's static state (Global, AppData, ...) as at a fresh start of the program
 		foreach (Type t in typeof(Global).Assembly.GetTypes().Where(t => t.TypeInitializer != null && !t.IsGenericTypeDefinition))
-			t.TypeInitializer.Invoke(null, null);
+			Rerun(t.TypeInitializer);
 		Engine.DataPath = Path.Combine(Path.GetTempPath(), "word-test-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(Engine.DataPath);
 		Engine.OnLog = s => Log += s + "\n";
@@ -36,6 +38,16 @@ public abstract class AppTest : IDisposable
 	}
 
 	protected string Log = "";
+
+	// Runs a static constructor again (ConstructorInfo.Invoke no longer does once the type is initialized).
+	protected static void Rerun(ConstructorInfo cctor)
+	{
+		DynamicMethod d = new DynamicMethod("rerun", null, System.Type.EmptyTypes, cctor.DeclaringType, true);
+		ILGenerator il = d.GetILGenerator();
+		il.Emit(OpCodes.Call, cctor);
+		il.Emit(OpCodes.Ret);
+		d.Invoke(null, null);
+	}
 
 	protected static void Load(string scene, double seconds = 0.1)
 	{
