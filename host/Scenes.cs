@@ -19,7 +19,8 @@ public static class Scenes
     };
 
     // Objects that start hidden in the scenes: the web view TopSceneManager reveals and the modal panels.
-    static readonly HashSet<string> Hidden = new HashSet<string> { "webview", "modalPanelObject" };
+    static readonly HashSet<string> Hidden = new HashSet<string> { "webview", "modalPanelObject",
+        "pInfo", "pMemShowN", "pMemShowU" };  // study's info and mnemonic panels
 
     public static void Install()
     {

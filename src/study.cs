@@ -1789,12 +1789,12 @@ public class study : MonoBehaviour {
                 if (memSelect != null) {
             AppData.CurrentWord.UseMemId = memSelect.Id;
                     memSelect.Used ++;
+            SelectMemId = memSelect.Id;
         }
             ClickMemButton(MEM_BY_SIMILE_TYPE_3);
             SetMemByType(MEM_BY_SIMILE_TYPE_3);
 
         UserClickMemType = MEM_BY_SIMILE_TYPE_3;
-        SelectMemId = memSelect.Id;
 
     }
     void OnMemCClick() {
@@ -1807,12 +1807,12 @@ public class study : MonoBehaviour {
                 if (memSelect != null) {
             AppData.CurrentWord.UseMemId = memSelect.Id;
                     memSelect.Used ++;
+            SelectMemId = memSelect.Id;
         }
             ClickMemButton(MEM_BY_ASSOCIATION_TYPE_3);
             SetMemByType(MEM_BY_ASSOCIATION_TYPE_3);
 
         UserClickMemType = MEM_BY_ASSOCIATION_TYPE_3;
-        SelectMemId = memSelect.Id;
     }
     void OnMemHClick() {
         OnClick("memh");
@@ -1824,12 +1824,12 @@ public class study : MonoBehaviour {
                 if (memSelect != null) {
             AppData.CurrentWord.UseMemId = memSelect.Id;
                     memSelect.Used ++;
+            SelectMemId = memSelect.Id;
         }
             ClickMemButton(MEM_BY_HOMONYM_TYPE_1);
             SetMemByType(MEM_BY_HOMONYM_TYPE_1);
 
         UserClickMemType = MEM_BY_HOMONYM_TYPE_1;
-        SelectMemId = memSelect.Id;
     }
     void OnMemMClick() {
         OnClick("memm");
@@ -1841,12 +1841,12 @@ public class study : MonoBehaviour {
                 if (memSelect != null) {
             AppData.CurrentWord.UseMemId = memSelect.Id;
                     memSelect.Used ++;
+            SelectMemId = memSelect.Id;
         }
             ClickMemButton(MEM_BY_WORD_TYPE_2);
             SetMemByType(MEM_BY_WORD_TYPE_2);
 
         UserClickMemType = MEM_BY_WORD_TYPE_2;
-        SelectMemId = memSelect.Id;
     }
 
 
