@@ -18,8 +18,9 @@ public static class Scenes
         ["tSen"] = typeof(Button), ["tWord"] = typeof(Button), ["pWord"] = typeof(Button), ["sA"] = typeof(Animator),
     };
 
-    // Objects that start hidden in the scenes: the web view TopSceneManager reveals, the modal panels and login's panels.
-    static readonly HashSet<string> Hidden = new HashSet<string> { "webview", "modalPanelObject", "pActive", "pForget", "pReg", "pTerm" };
+    // Objects that start hidden in the scenes: the web view TopSceneManager reveals, the modal panels, login's and study's panels.
+    static readonly HashSet<string> Hidden = new HashSet<string> { "webview", "modalPanelObject", "pActive", "pForget", "pReg", "pTerm",
+        "pInfo", "pMemShowN", "pMemShowU" };
 
     // Audio sources the scenes give a clip (a named blank placeholder).
     static readonly Dictionary<string, string> Clips = new Dictionary<string, string> { ["aWelcome"] = "audio/welcome" };
