@@ -9,7 +9,7 @@ using Object = UnityEngine.Object;
 
 public static class Program
 {
-    static string lastModal;
+    static string lastModal, lastWait;
 
     public static int Main(string[] args)
     {
@@ -87,6 +87,10 @@ public static class Program
             string q = mp != null && mp.modalPanelObject.activeInHierarchy ? mp.question.text + " [" + mp.button1Text.text + "]" : null;
             if (q != null && q != lastModal) Console.WriteLine("== modal: " + q);
             lastModal = q;
+            var mw = Object.FindObjectOfType<ModalWaitting>();
+            string w = mw != null && mw.modalPanelObject.activeInHierarchy ? mw.question.text : null;
+            if (w != lastWait) Console.WriteLine(w != null ? "== waiting: " + w : "== waiting closed");
+            lastWait = w;
         }
     }
 
@@ -102,7 +106,7 @@ public static class Program
         foreach (var c in g.GetComponents<Component>())
         {
             if (c is Text t) sb.Append($" text=\"{t.text.Replace("\n", "\\n")}\"");
-            else if (c is InputField f) sb.Append($" input=\"{f.text}\"");
+            else if (c is InputField f) sb.Append($" input=\"{f.text}\"" + (Engine.Selected == f ? " [selected]" : ""));
             else if (c is Button b) sb.Append(b.interactable && b.enabled ? " [button]" : " [button, off]");
             else if (c is Toggle tg) sb.Append(tg.isOn ? " [toggle on]" : " [toggle off]");
             else if (c is Image im && (im.overrideSprite ?? im.sprite) != null) sb.Append(" sprite=" + (im.overrideSprite ?? im.sprite).name);

@@ -20,9 +20,16 @@ public abstract class AppTest : IDisposable
 		server = BackendServer.Start(0);
 		HttpClient.DefaultProxy = new WebProxy(BackendServer.Url(server));
 		Engine.Reset();
-		// the app's static state (Global, AppData, ...) as at a fresh start of the program
+		// the app's static state (Global, AppData, ...) as at a fresh start of the program; reflection's Invoke
+		// runs a type initializer only once (.NET 5 on), a direct call runs it again
 		foreach (Type t in typeof(Global).Assembly.GetTypes().Where(t => t.TypeInitializer != null && !t.IsGenericTypeDefinition))
-			t.TypeInitializer.Invoke(null, null);
+		{
+			var reset = new System.Reflection.Emit.DynamicMethod("reset", null, System.Type.EmptyTypes, t.Module, true);
+			var il = reset.GetILGenerator();
+			il.Emit(System.Reflection.Emit.OpCodes.Call, t.TypeInitializer);
+			il.Emit(System.Reflection.Emit.OpCodes.Ret);
+			reset.Invoke(null, null);
+		}
 		Engine.DataPath = Path.Combine(Path.GetTempPath(), "word-test-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(Engine.DataPath);
 		Engine.OnLog = s => Log += s + "\n";

@@ -21,6 +21,7 @@ namespace UnityEngine
         public static string Scene { get; private set; }
         public static int FrameCount { get; private set; }
         public static double Now => FrameCount * (double)Step;
+        public static UI.Selectable Selected;      // the field or button the last Select() picked
 
         internal static readonly List<GameObject> all = new List<GameObject>();
         internal static readonly List<Transform> roots = new List<Transform>();

@@ -50,7 +50,7 @@ namespace UnityEngine.UI
     {
         public bool interactable = true;
         public Image image => GetComponent<Image>();
-        public void Select() { }
+        public void Select() { Engine.Selected = this; }
     }
 
     public class Button : Selectable
