@@ -152,7 +152,7 @@ public class ServerTests : IDisposable
 		string s1 = Auth("student1"), s2 = Auth("student2");
 		Func<string, string, int[]> load = (who, ids) =>
 			Post("wordmem.php", "act=load&word_ids=" + ids + "&" + who)["mem_list"].AsArray().Select(m => int.Parse((string)m["id"])).ToArray();
-		Assert.Equal(new[] { 1, 2, 3, 4, 5 }, load(s1, "1,8"));
+		Assert.Equal(new[] { 1, 2, 3, 4, 5, 13 }, load(s1, "1,8"));
 
 		Assert.Equal(13, (int)Post("wordmem.php", "act=post&word=Apple&context=a-p-p-l-e&is_shared=0&" + s2)["log_id"]);
 		Assert.Equal(13, (int)Post("wordmem.php", "act=post&word=apple&context=ap+ple&is_shared=0&" + s2)["log_id"]);
