@@ -90,14 +90,14 @@ public class LoginTests : AppTest
 		Assert.DoesNotContain(msgs, m => m != null && (m.StartsWith("正在初始化") || m.StartsWith("检查到新版")));
 		Assert.Contains("##Start Decompress", Log);
 		Assert.DoesNotContain("DownLoad :", Log);
-		Assert.Equal(25, AppData.WordList.Count);
+		Assert.Equal(27, AppData.WordList.Count);
 		Assert.True(Get<AudioSource>("aWelcome").isPlaying);
 		Type("iPassword", "pass123");
 		msgs = StartFrames(true);
 		Assert.Contains("正在配置人工智能教师和助记法", msgs);
 		Assert.DoesNotContain(msgs, m => m != null && (m.StartsWith("正在初始化") || m.StartsWith("检查到新版")));
 		Assert.Equal("main", Engine.Scene);
-		Assert.Equal(5, AppData.LessonList.Count);
+		Assert.Equal(6, AppData.LessonList.Count);
 	}
 
 	[Fact]
@@ -312,7 +312,7 @@ public class LoginTests : AppTest
 		Assert.Contains("检查到新版词库文件，正在更新例句", msgs);
 		Assert.DoesNotContain("检查到新版词库文件，正在更新音标", msgs);
 		Assert.Equal(good, File.ReadAllText(sen));
-		Assert.Equal(50, AppData.SenList.Count);
+		Assert.Equal(53, AppData.SenList.Count);
 		Assert.NotNull(Find("iUserName"));
 	}
 

@@ -16,18 +16,17 @@ public class ServerTests : IDisposable
 	readonly List<string> dirs = new List<string>();
 	string url;
 
-	// A server from the seed, the lines given appended to config.txt and users.txt of a copy of it.
-	void Start(string config = "", string users = "")
+	// A server from the seed, the lines given appended to config.txt of a copy of it.
+	void Start(string config = "")
 	{
 		string seed = Path.Combine(AppContext.BaseDirectory, "seed");
-		if (config != "" || users != "")
+		if (config != "")
 		{
 			string dir = Path.Combine(Path.GetTempPath(), "word-seed-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(dir);
 			foreach (string f in Directory.GetFiles(seed))
 				File.Copy(f, Path.Combine(dir, Path.GetFileName(f)));
 			File.AppendAllText(Path.Combine(dir, "config.txt"), config);
-			File.AppendAllText(Path.Combine(dir, "users.txt"), users);
 			dirs.Add(seed = dir);
 		}
 		WebApplication app = BackendServer.Start(0, seed);
@@ -126,21 +125,20 @@ public class ServerTests : IDisposable
 	[Fact]
 	public void UserDataGivesClassAndSchoolFiguresAsAveragesOverTheirUsers()
 	{
-		Start(users: "\nid=1003\nname=student3\npassword=pass123\nphone=13800000003\nclass_id=702\nschool_id=7\n"
-			+ "\nid=1004\nname=student4\npassword=pass123\nphone=13800000004\nclass_id=0\nschool_id=0\n");
+		Start();
 		string s1 = Auth("student1"), s2 = Auth("student2");
 		JsonNode d = Post("userdata.php", "act=load&" + s1);
-		// valid seconds: student1 2900, student2 500, student3 0; right/wrong clicks 210/45 and 30/12
-		Assert.Equal(new[] { 2900, 1700, 1133 }, new[] { (int)d["valid_sec"], (int)d["class_valid_sec"], (int)d["school_valid_sec"] });
-		Assert.Equal(new[] { 82.4, 76.9, 51.3 }, new[] { (double)d["memory_index"], (double)d["class_memory_index"], (double)d["school_memory_index"] });
+		// valid seconds: student1 2900, student2 500 (class 701), student3 800 (class 702); right/wrong clicks 210/45, 30/12, 20/5
+		Assert.Equal(new[] { 2900, 1700, 1400 }, new[] { (int)d["valid_sec"], (int)d["class_valid_sec"], (int)d["school_valid_sec"] });
+		Assert.Equal(new[] { 82.4, 76.9, 77.9 }, new[] { (double)d["memory_index"], (double)d["class_memory_index"], (double)d["school_memory_index"] });
 
 		Assert.Equal(0, Err("userstatistic.php", "act=save&day=today&valid_sec=1000&right_click=8&" + s2));
 		d = Post("userdata.php", "act=load&" + s1);
-		Assert.Equal(new[] { 2200, 1467 }, new[] { (int)d["class_valid_sec"], (int)d["school_valid_sec"] });
+		Assert.Equal(new[] { 2200, 1733 }, new[] { (int)d["class_valid_sec"], (int)d["school_valid_sec"] });
 		Assert.Equal(1000, (int)Post("userdata.php", "act=load&" + s2)["valid_sec"] - 500);
 
 		JsonNode alone = Post("userdata.php", "act=load&" + Auth("student4"));
-		Assert.Equal(0, (int)alone["valid_sec"]);
+		Assert.Equal(480, (int)alone["valid_sec"]);
 		Assert.Null(alone["class_valid_sec"]);
 		Assert.Equal(-4, Err("userdata.php", "act=load&id=1001&pwd=x"));
 	}
