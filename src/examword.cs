@@ -299,6 +299,7 @@ public class examword : MonoBehaviour {
 			}
 			page.originContent = word.Word;
 			page.Explain = word.Explain;
+			page.fillContent = page.Word;
 			currentIndexOfSen = 0;
 			senNumber = -1;
 		}

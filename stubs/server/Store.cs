@@ -313,7 +313,8 @@ namespace WordServer
 				sb.Append("<li>" + rec["book_id"] + " / " + rec["lesson_id"] + "：词盒 " + rec["box_id"] + "，" + rec["study_time"] + "</li>");
 			sb.Append("</ul><h2>测试成绩</h2><ul>");
 			foreach (Row e in Exams.Where(x => x["user_id"] == u["id"]))
-				sb.Append("<li>" + e["test_time"] + " " + (e["kind"] == "savebook" ? "词书测试" : "课程测试") + "：" + e["word_right"] + "/" + e["word_num"] + "</li>");
+				sb.Append("<li>" + e["test_time"] + " " + (e["kind"] == "savebook" ? "词书测试" : "课程测试") + "：" + (I(e["word_right"]) + I(e["explain_right"]) + I(e["listen_right"]))
+					+ "/" + (I(e["word_num"]) + I(e["explain_num"]) + I(e["listen_num"])) + "</li>");
 			return sb.Append("</ul></body></html>").ToString();
 		}
 	}
