@@ -90,7 +90,7 @@ public class LoginTests : AppTest
 		Assert.DoesNotContain(msgs, m => m != null && (m.StartsWith("正在初始化") || m.StartsWith("检查到新版")));
 		Assert.Contains("##Start Decompress", Log);
 		Assert.DoesNotContain("DownLoad :", Log);
-		Assert.Equal(27, AppData.WordList.Count);
+		Assert.Equal(29, AppData.WordList.Count);
 		Assert.True(Get<AudioSource>("aWelcome").isPlaying);
 		Type("iPassword", "pass123");
 		msgs = StartFrames(true);
@@ -312,7 +312,7 @@ public class LoginTests : AppTest
 		Assert.Contains("检查到新版词库文件，正在更新例句", msgs);
 		Assert.DoesNotContain("检查到新版词库文件，正在更新音标", msgs);
 		Assert.Equal(good, File.ReadAllText(sen));
-		Assert.Equal(53, AppData.SenList.Count);
+		Assert.Equal(57, AppData.SenList.Count);
 		Assert.NotNull(Find("iUserName"));
 	}
 
