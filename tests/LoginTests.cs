@@ -16,10 +16,7 @@ public class LoginTests : AppTest
 	// The program started again on the same data folder.
 	static void Restart(double seconds = 2)
 	{
-		Engine.Reset();
-		foreach (Type t in typeof(Global).Assembly.GetTypes().Where(t => t.TypeInitializer != null && !t.IsGenericTypeDefinition))
-			Rerun(t.TypeInitializer);
-		Scenes.Install();
+		FreshStart();
 		Load("login", seconds);
 	}
 

@@ -8,14 +8,7 @@ using Xunit;
 public class ScreenTests : AppTest
 {
 	// The book the server keeps for the logged-in user (what the next log-in starts with).
-	static string ServerBookId()
-	{
-		JSONStr json = new JSONStr();
-		json.Add("act", "login");
-		json.Add("id", Global.User.UserId.ToString());
-		json.Add("pwd", Global.User.PassWord);
-		return JSON.Parse(AppData.POST(Global.Server + "userinfo.php", json).text)["book_id"].Value;
-	}
+	static string ServerBookId() => Ask("userinfo.php", "act", "login")["book_id"].Value;
 
 	static string Sprite(string button) => Get<Button>(button).image.overrideSprite.name;
 

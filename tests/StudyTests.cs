@@ -14,17 +14,6 @@ public class StudyTests : AppTest
 	static AppData.WordInfo Word => AppData.CurrentWord;
 	static AppData.LessonInfo Lesson => Global.User.CurrentLesson;
 
-	// What the backend holds, asked as the app asks it.
-	static JSONNode Ask(string file, params string[] pars)
-	{
-		JSONStr form = new JSONStr();
-		form.Add("id", Global.User.UserId.ToString());
-		form.Add("pwd", Global.User.PassWord);
-		for (int i = 0; i < pars.Length; i += 2)
-			form.Add(pars[i], pars[i + 1]);
-		return JSON.Parse(AppData.POST(Global.Server + file, form).text);
-	}
-
 	static JSONNode Record(int lessonId)
 	{
 		JSONNode list = Ask("userstudy.php", "act", "load", "book", Global.User.CurrentBookId.ToString())["lesson_list"];
@@ -45,9 +34,7 @@ public class StudyTests : AppTest
 	// A new start of the program on the same data folder, logging in as the saved user.
 	static void Restart()
 	{
-		Engine.Reset();
-		foreach (Type t in typeof(Global).Assembly.GetTypes().Where(t => t.TypeInitializer != null && !t.IsGenericTypeDefinition))
-			t.TypeInitializer.Invoke(null, null);
+		FreshStart();
 		Load("login", 2);
 		Type("iPassword", "pass123");
 		Click("bLogin", 3);

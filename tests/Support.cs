@@ -7,6 +7,7 @@ using System.Net.Http;
 using System.Reflection;
 using System.Reflection.Emit;
 using Microsoft.AspNetCore.Builder;
+using SimpleJSON;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -21,13 +22,18 @@ public abstract class AppTest : IDisposable
 	{
 		server = BackendServer.Start(0);
 		HttpClient.DefaultProxy = new WebProxy(BackendServer.Url(server));
-		Engine.Reset();
-		// the app's static state (Global, AppData, ...) as at a fresh start of the program
-		foreach (Type t in typeof(Global).Assembly.GetTypes().Where(t => t.TypeInitializer != null && !t.IsGenericTypeDefinition))
-			Rerun(t.TypeInitializer);
+		FreshStart();
 		Engine.DataPath = Path.Combine(Path.GetTempPath(), "word-test-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(Engine.DataPath);
 		Engine.OnLog = s => Log += s + "\n";
+	}
+
+	// The engine and the app's static state (Global, AppData, ...) as at a fresh start of the program.
+	protected static void FreshStart()
+	{
+		Engine.Reset();
+		foreach (Type t in typeof(Global).Assembly.GetTypes().Where(t => t.TypeInitializer != null && !t.IsGenericTypeDefinition))
+			Rerun(t.TypeInitializer);
 		Scenes.Install();
 	}
 
@@ -40,13 +46,24 @@ public abstract class AppTest : IDisposable
 	protected string Log = "";
 
 	// Runs a static constructor again (ConstructorInfo.Invoke no longer does once the type is initialized).
-	protected static void Rerun(ConstructorInfo cctor)
+	static void Rerun(ConstructorInfo cctor)
 	{
 		DynamicMethod d = new DynamicMethod("rerun", null, System.Type.EmptyTypes, cctor.DeclaringType, true);
 		ILGenerator il = d.GetILGenerator();
 		il.Emit(OpCodes.Call, cctor);
 		il.Emit(OpCodes.Ret);
 		d.Invoke(null, null);
+	}
+
+	// What the backend holds for the logged-in user, asked as the app asks it.
+	protected static JSONNode Ask(string file, params string[] pars)
+	{
+		JSONStr form = new JSONStr();
+		form.Add("id", Global.User.UserId.ToString());
+		form.Add("pwd", Global.User.PassWord);
+		for (int i = 0; i < pars.Length; i += 2)
+			form.Add(pars[i], pars[i + 1]);
+		return JSON.Parse(AppData.POST(Global.Server + file, form).text);
 	}
 
 	protected static void Load(string scene, double seconds = 0.1)
