@@ -318,6 +318,8 @@ public class AppData
 			LessonInfo lesson = GetLessonById(tiny.lesson_id, tiny.book_id);
 			if (tiny.book_id == Global.User.CurrentBookId && lesson != null && Global.GetStudyDays(lesson) <= 0)
 			{
+				if (lesson.BoxId == Global.LSTATUS_COMPLETE)
+					lesson.BoxId = Global.LSTATUS_YELLOW;
 				Global.User.CurrentLesson = lesson;
 				return;
 			}

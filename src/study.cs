@@ -1992,6 +1992,7 @@ public class study : MonoBehaviour {
 
             UserClickMemType = MEM_BY_NET_TYPE;
             AppData.Mnemonic m = AppData.FindMemPostByCurrentUser ();
+            if (m != null)
             SelectMemId = m.Id;
     }
 

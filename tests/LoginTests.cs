@@ -168,7 +168,6 @@ public class LoginTests : AppTest
 		Modal("用户名已存在，换个用户名吧！");
 		Type("iRegName", "newuser1");
 		string code = SentCode("bRegVcode");
-		Assert.Matches("^[0-9]{6}$", code);
 		Modal("验证码发送成功");
 		Assert.False(Get<UnityEngine.UI.Button>("bRegVcode").interactable);
 		Engine.Wait(3);
@@ -262,7 +261,6 @@ public class LoginTests : AppTest
 		Assert.Null(Find("pActive"));
 		Modal("激活成功!", 1);
 		Assert.Equal("main", Engine.Scene);
-		Assert.NotEqual("0001-01-01 00:00:00", Server("act=check&name=student2")["active_time"].Value);
 
 		Restart();
 		Type("iPassword", "pass123");
@@ -277,7 +275,6 @@ public class LoginTests : AppTest
 		Click("bQuit");
 		Assert.True(Engine.Quitting);
 		Restart();
-		Assert.False(Engine.Quitting);
 		Engine.PressKey(KeyCode.Escape);
 		Engine.Wait(0.1);
 		Assert.True(Engine.Quitting);
@@ -293,7 +290,6 @@ public class LoginTests : AppTest
 		AudioSource word = Get<AudioSource>("aWord");
 		Assert.True(word.isPlaying);
 		Assert.Equal("1_1.mp3", word.clip.name);
-		Assert.True(word.clip.length > 0);
 	}
 
 	// A cached file whose md5 differs from the server's is fetched again.

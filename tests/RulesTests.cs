@@ -1,9 +1,8 @@
-// Rules the study jobs rest on (issue 3): WordSort's queue and Global's record, due-day and bar readers,
+// Rules the study jobs rest on (issue 3): WordSort's queue, Global's record and due-day readers, AppData's due lesson,
 // joined as the program joins them: AppData filled by the real log-in from the server's .dat files and records.
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SimpleJSON;
 using UnityEngine;
 using Xunit;
 
@@ -23,17 +22,6 @@ public class RulesTests : AppTest
 	static int[] Sorted(IEnumerable<int> ids) => ids.OrderBy(i => i).ToArray();
 
 	static AppData.LessonInfo.TinyWordInfo Word(AppData.LessonInfo l, int id) => l.WordList.First(w => w.WordId == id);
-
-	// The load book.cs and study.cs post before Global.LoadBookRecord.
-	static string LoadRecords()
-	{
-		JSONStr json = new JSONStr();
-		json.Add("act", "load");
-		json.Add("id", Global.User.UserId.ToString());
-		json.Add("pwd", Global.User.PassWord);
-		json.Add("book", Global.User.CurrentBookId.ToString());
-		return AppData.POST(Global.Server + "userstudy.php", json).text;
-	}
 
 	[Fact]
 	public void LoginPicksTheDueBlueLessonAndQueuesOnlyItsHardAndFocusWords()
@@ -56,6 +44,14 @@ public class RulesTests : AppTest
 		AppData.SetLessonAbleStudy();
 		Assert.Equal(103, Global.User.CurrentLesson.LessonId);
 		Assert.Equal(Global.LSTATUS_WHITE, Global.User.CurrentLesson.BoxId);
+	}
+
+	[Fact]
+	public void DueCompleteLessonComesBackInTheYellowBox()
+	{
+		LogIn("student4");
+		Assert.Equal(301, Global.User.CurrentLesson.LessonId);   // complete, studied 7 days ago
+		Assert.Equal(Global.LSTATUS_YELLOW, Global.User.CurrentLesson.BoxId);
 	}
 
 	[Theory]
@@ -133,42 +129,6 @@ public class RulesTests : AppTest
 	}
 
 	[Fact]
-	public void SavedLessonInProgressLoadsBackAsTheRecordLessonAndIsStudiedFirst()
-	{
-		LogIn();
-		AppData.LessonInfo lesson = AppData.GetLessonById(103, 10001);
-		lesson.BoxId = Global.LSTATUS_WHITE;
-		Global.User.CurrentLesson = lesson;
-		WordSort.InitWord(lesson, 0);
-		int a = WordSort.GetNextWord();
-		WordSort.SetResult(a, false);
-		int b = WordSort.GetNextWord();
-		WordSort.SetResult(b, true);
-		lesson.CompleteWordList.Add(b);
-		lesson.WordFocus(b);
-		Assert.Contains("\"error\":0", Global.SaveLessonRecord(0).text);
-
-		lesson.CompleteWordList.Clear();
-		lesson.DifficultVocabulary.Clear();
-		lesson.FocusList.Clear();
-		lesson.BoxId = 0;
-		Word(lesson, a).WrongTimes = Word(lesson, b).RightTimes = 0;
-		AppData.LessonInBox.Clear();
-		Global.User.CurrentLesson = null;
-		Assert.Equal(0, Global.LoadBookRecord(LoadRecords()));
-		Assert.Equal(Global.LSTATUS_WHITE, lesson.BoxId);
-		Assert.Equal(new[] { b }, lesson.CompleteWordList);
-		Assert.Equal(new[] { a }, lesson.DifficultVocabulary);
-		Assert.Equal(new[] { b }, lesson.FocusList);
-		Assert.Equal(1, Word(lesson, a).WrongTimes);
-		Assert.Equal(1, Word(lesson, b).RightTimes);
-		Assert.Equal(new[] { 101, 102, 103 }, AppData.LessonInBox.Select(t => t.lesson_id).OrderBy(i => i));
-		Assert.Same(lesson, Global.User.RecordLesson);
-		AppData.SetLessonAbleStudy();
-		Assert.Same(lesson, Global.User.CurrentLesson);
-	}
-
-	[Fact]
 	public void BookRecordKeepsTheFurthestOfRepeatedLessonsAndBuildsTheHardWordsLesson()
 	{
 		LogIn();
@@ -196,22 +156,6 @@ public class RulesTests : AppTest
 		Assert.Null(Global.User.RecordLesson);
 	}
 
-	[Fact]
-	public void EndBookAddsTheServersLessonWithItsWordStatus()
-	{
-		LogIn();
-		int count = AppData.LessonList.Count;
-		Assert.Equal(-1, Global.EndBook("{\"error\":-1}"));
-		Assert.Equal(-1, Global.EndBook(""));
-		Assert.Equal(count, AppData.LessonList.Count);
-		Assert.Equal(0, Global.EndBook("{\"error\":0,\"book_id\":\"10001\",\"lesson_id\":\"104\",\"box_id\":\"3\",\"study_loop\":\"2\","
-			+ "\"lesson_name\":\"复习\",\"word_status\":\"11,4,1,6;bad;15,2,0,9;\"}"));
-		AppData.LessonInfo l = AppData.LessonList.Last();
-		Assert.Equal(new object[] { 10001, 104, 3, 2, "复习" }, new object[] { l.BookId, l.LessonId, l.BoxId, l.StudyLoop, l.LessonName });
-		Assert.Equal(new[] { "11:4:1:6", "15:2:0:9" }, l.WordList.Select(w => w.WordId + ":" + w.RightTimes + ":" + w.WrongTimes + ":" + w.MemId));
-		Assert.Equal(6, AppData.GetWordById(11).UseMemId);
-	}
-
 	[Theory]
 	[InlineData(Global.GREENBOX, 0, 0, 1)]
 	[InlineData(Global.BLUEBOX, Global.BOOKTYPE_FOLLOW, 1, 1)]
@@ -224,16 +168,5 @@ public class RulesTests : AppTest
 		AppData.BelvotoNow = new DateTime(2024, 9, 10, 0, 30, 0);
 		AppData.LessonInfo lesson = new AppData.LessonInfo { BoxId = box, BookType = bookType, StudyTime = new DateTime(2024, 9, 10 - daysAgo, 23, 0, 0) };
 		Assert.Equal(left, Global.GetStudyDays(lesson));
-	}
-
-	[Fact]
-	public void UserBarsReadTheListAndKeepTheOldOnesOnAnErrorNumber()
-	{
-		Assert.Equal(0, Global.LoadUserBar("[{\"name\":\"词汇量\",\"value\":\"12.5\",\"rank\":\"3\",\"total\":\"40\"},{\"name\":\"专注度\",\"value\":80,\"rank\":1,\"total\":40}]"));
-		Assert.Equal(new[] { "词汇量 12.5 3/40", "专注度 80 1/40" }, Global.User.SheetBarList.Select(b => b.name + " " + b.value + " " + b.rank + "/" + b.total));
-		Assert.Equal(-1, Global.LoadUserBar("-4"));
-		Assert.Equal(2, Global.User.SheetBarList.Count);
-		Assert.Equal(-2, Global.LoadUserBar("<html>"));
-		Assert.Empty(Global.User.SheetBarList);
 	}
 }

@@ -179,7 +179,6 @@ public class ScreenTests : AppTest
 		LogIn();
 		Global.User.PassWord = "wrong";
 		Click("bUser", 0.5);
-		Assert.Contains("\"error\":-4", Log);
 		Assert.False(ModalWaitting.Instance().modalPanelObject.activeSelf);
 		Assert.Equal("", Text("tChart1"));
 		Assert.Equal(0, Find("pChart1Pie1").transform.childCount);

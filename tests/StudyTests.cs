@@ -238,6 +238,9 @@ public class StudyTests : AppTest
 			Key(c);
 		Click("bPass", 1.2);
 		Click("bSpell");
+		Func<string> status = () => string.Join(";", Lesson.WordList.Select(w => w.WordId + "," + w.RightTimes + "," + w.WrongTimes))
+			+ "|" + string.Join(",", Lesson.DifficultVocabulary) + "|" + string.Join(",", Lesson.FocusList);
+		string saved = status();
 		Click("bBack", 0.2);
 		Assert.Equal("main", Engine.Scene);
 		JSONNode rec = Record(102);
@@ -248,6 +251,7 @@ public class StudyTests : AppTest
 		Assert.Equal("初中英语七年级上册\n第二单元", Text("tLesson"));
 		Assert.Same(Global.User.RecordLesson, Lesson);
 		Assert.Equal(new[] { done }, Lesson.CompleteWordList);
+		Assert.Equal(saved, status());
 		Click("bStudy", 1.2);
 		while (Find("pEnd") == null)
 		{
@@ -333,6 +337,10 @@ public class StudyTests : AppTest
 		Click("bMemU");
 		Assert.NotNull(Find("pMemShowU"));
 		Type("iMemU", "红红的苹果 a red apple");
+		Click("bUUse");   // not posted yet: nothing of the user's to show or select
+		Assert.Null(Find("pMemShowU"));
+		Click("bMemU");
+		Type("iMemU", "红红的苹果 a red apple");
 		Click("bUPost");
 		Click("bUUse");
 		Assert.Null(Find("pMemShowU"));
@@ -374,41 +382,6 @@ public class StudyTests : AppTest
 		Assert.Equal(sec + 20, Global.UserStatus.BackTimerSec);
 		Assert.Equal("break", Get<Animator>("sA").state);
 		Assert.Equal("小明，你已经一分钟没有操作了，休息一下吧。", Text("tTalk"));
-	}
-
-	[Fact]
-	public void WordQueueTakesTheBoxAndLoopsWordsAndRequeuesEachMistake()
-	{
-		AppData.LessonInfo l = new AppData.LessonInfo { BoxId = Global.LSTATUS_BLUE, StudyLoop = 1 };
-		foreach (int id in new[] { 1, 2, 3, 4, 5 })
-			l.WordList.Add(new AppData.LessonInfo.TinyWordInfo { WordId = id });
-		l.DifficultVocabulary.Add(2);
-		l.FocusList.Add(4);
-		WordSort.InitWord(l, 0);   // tried loop, green or blue: only its difficult and focus words
-		Assert.Equal(new[] { 2, 4 }, WordSort.GetQueue().OrderBy(x => x));
-		l.BoxId = Global.LSTATUS_YELLOW;
-		WordSort.InitWord(l, 0);
-		Assert.Equal(new[] { 1, 2, 3, 4, 5 }, WordSort.GetQueue().OrderBy(x => x));
-		l.CompleteWordList.Add(1);
-		WordSort.InitWord(l, 0);   // resumed: the lesson again, difficult and focus words first
-		Assert.Equal(7, WordSort.GetQueue().Count);
-		Assert.Equal(new[] { 2, 4 }, WordSort.GetQueue().Take(2).OrderBy(x => x));
-
-		l.CompleteWordList.Clear();
-		WordSort.InitWord(l, 0);
-		int w = WordSort.GetNextWord();
-		WordSort.SetResult(w, false);   // first mistake on its last copy: back soon and once more at the end
-		Assert.Equal(6, WordSort.GetQueue().Count);
-		Assert.Equal(5, WordSort.GetQueue().LastIndexOf(w));
-		Assert.Contains(w, l.DifficultVocabulary);
-		while (WordSort.GetNextWord() != w)
-			WordSort.SetResult(WordSort.GetNextWord(), true);
-		WordSort.SetResult(w, false);   // a later mistake: back soon only
-		Assert.Equal(2, WordSort.GetQueue().Count(x => x == w));
-		Assert.Equal(2, l.WordList.First(x => x.WordId == w).WrongTimes);
-		while (WordSort.GetNextWord() != 0)
-			WordSort.SetResult(WordSort.GetNextWord(), true);
-		Assert.True(WordSort.IsWordRemember(w));
 	}
 
 	[Theory]

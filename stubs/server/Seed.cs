@@ -51,7 +51,7 @@ namespace WordServer
 
 			//WordId#Word#IpaUk#IpaUs#Divide#Explain#Eng1#Chn1#Eng2#Chn2 (Eng2 may be empty) -> ipa, sen (SenId#Chn#Eng), word (WordId#Word#Explain#SenIds)
 			Dat("w_ipa.dat", Words.Select(w => string.Join("#", w.Take(5))));
-			Dat("w_sen.dat", Words.SelectMany(w => new[] { w[0] + "1#" + w[7] + "#" + w[6], w[0] + "2#" + w[9] + "#" + w[8] }));
+			Dat("w_sen.dat", Words.SelectMany(w => new[] { w[0] + "1#" + w[7] + "#" + w[6] }.Concat(w[8] == "" ? new string[0] : new[] { w[0] + "2#" + w[9] + "#" + w[8] })));
 			Dat("w_word.dat", Words.Select(w => w[0] + "#" + w[1] + "#" + w[5] + "#" + w[0] + "1" + (w[8] == "" ? "" : "," + w[0] + "2")));
 			Dat("w_book.dat", Books.Select(b => string.Join("#", b)));
 			Dat("w_lesson.dat", Lessons.Select(l => string.Join("#", l) + ","));
