@@ -308,7 +308,7 @@ public class Global
 			{
 				if (record["book_id"].AsInt == node["book_id"].AsInt && record["lesson_id"].AsInt == node["lesson_id"].AsInt)
 				{
-					if (record["study_loop"].AsInt > node["study_loop"].AsInt || record["box_id"].AsInt > node["box_id"].AsInt)
+					if (record["study_loop"].AsInt > node["study_loop"].AsInt || record["study_loop"].AsInt == node["study_loop"].AsInt && record["box_id"].AsInt > node["box_id"].AsInt)
 						isOlder = true;
 					else
 						records.Remove(record);
@@ -358,7 +358,7 @@ public class Global
 
 		foreach (JSONNode record in records)
 		{
-			AppData.LessonInfo lesson = AppData.GetLessonById(record["lesson_id"].AsInt, 0);
+			AppData.LessonInfo lesson = AppData.GetLessonById(record["lesson_id"].AsInt, record["book_id"].AsInt);
 			lesson.BoxId = record["box_id"].AsInt;
 			lesson.StudyTime = DateTime.Parse(record["study_time"].Value);
 			lesson.StudyLoop = record["study_loop"].AsInt;
@@ -457,7 +457,7 @@ public class Global
 			if (completeWord != "all" && completeWord != "")
 			{
 				Log("RecordLesson - book_id:" + lesson.BookId + " lesson_id:" + lesson.LessonId + " box_id:" + lesson.BoxId + "study_loop:" + lesson.StudyLoop);
-				User.RecordLesson = AppData.GetLessonById(lesson.LessonId, 0);
+				User.RecordLesson = AppData.GetLessonById(lesson.LessonId, lesson.BookId);
 			}
 		}
 		return 0;

@@ -288,7 +288,7 @@ public class book : MonoBehaviour
         else
         {
             bIelts.image.overrideSprite = Resources.Load<Sprite>("book/bookielts");
-            bIelts.enabled = true;
+            bIelts.enabled = false;    // 暂时隐藏ielts, 见Start
         }
     }
     // 先取消选中所有， 然后重新选中
@@ -341,15 +341,12 @@ public class book : MonoBehaviour
 
     IEnumerator LoadAndQuit()
     {
-        Global.User.CurrentLexiconId = tmpLexiconId;
-        Global.User.CurrentBookId = tmpBookId;
-        AppData.LessonInBox.Clear();              // 清空框内所有lesson
         string url = Global.Server + "userstudy.php";
         SimpleJSON.JSONStr json = new SimpleJSON.JSONStr();
         json.Add("act", "load");
         json.Add("id", Global.User.UserId.ToString());
         json.Add("pwd", Global.User.PassWord);      
-        json.Add("book", Global.User.CurrentBookId.ToString());
+        json.Add("book", tmpBookId.ToString());
         json.Add("major_ver", Global.MajorVer.ToString());
         json.Add("minor_ver", Global.MinorVer.ToString());
         json.Add("revision_ver", Global.RevisionVer.ToString());
@@ -358,13 +355,22 @@ public class book : MonoBehaviour
         WWW req = AppData.POST(url, json);
         yield return req;
         if (!string.IsNullOrEmpty(req.error))
+        {
+            modalPanel.ChoiceOne("网络连接失败，请检查网络再重新尝试", "确定", ModalFailCloseFunction);
             yield break;
+        }
         Global.Log("LoadAndQuit Return:" + req.text);
 
+        Global.User.CurrentLexiconId = tmpLexiconId;
+        Global.User.CurrentBookId = tmpBookId;
+        AppData.LessonInBox.Clear();              // 清空框内所有lesson
         Global.User.CurrentLesson = null;     // 切换book后引起当前lesson引用为空， 直接设为空
 
         if (Global.LoadBookRecord(req.text) == -1)      // 该函数会自动更新当前课，下标等等。
+        {
+            modalPanel.ChoiceOne("加载学习记录失败，请重新尝试", "确定", ModalFailCloseFunction);
             yield break;
+        }
 
         AppData.SortLessonInBox();
         AppData.SetLessonAbleStudy();           // 将学习到的lesson设为可学习， 将处于学习中的lesson至为可学习状态

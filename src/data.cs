@@ -57,6 +57,12 @@ public class data : MonoBehaviour
                         modalWaitting.ClosePanel();
                     });
             }
+            else
+            {
+                Global.Log(errorMessage);
+                modalWaitting.ClosePanel();
+                ModalPanel.Instance().ChoiceOne("学习报告加载失败，请检查网络再重新尝试", "确定", OnBack);
+            }
         };
 
         return view;

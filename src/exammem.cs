@@ -865,7 +865,7 @@ public class exammem : MonoBehaviour {
         }
 
         if(PageList[PageId].PageMode == MODE_WAIT || PageList[PageId].PageMode == MODE_RESULT || PageList[PageId].PageMode == MODE_PIC||
-            PageList[PageId].PageMode == MODE_WORD){
+            PageList[PageId].PageMode == MODE_WORD || PageList[PageId].PageMode == MODE_JUDGE || PageList[PageId].PageMode == MODE_SPELL){
             StartCoroutine("SecCount");
         }
     }
@@ -887,7 +887,7 @@ public class exammem : MonoBehaviour {
 
         }
         else if(PageList[PageId].PageMode == MODE_PRESS || PageList[PageId].PageMode == MODE_SCORE){
-            if(Input.anyKey){
+            if(Input.anyKeyDown){
                 PageId ++;
                 ShowPage ();
             }
@@ -905,7 +905,7 @@ public class exammem : MonoBehaviour {
 
         //如果是结束
         else if(PageList[PageId].PageMode == MODE_END){
-            if(Input.anyKey){
+            if(Input.anyKeyDown){
                 Application.LoadLevel ("main");
             }
         }

@@ -467,6 +467,7 @@ public class examword : MonoBehaviour {
 		}
 		else if(PageList[PageId].PageMode == MODE_END) {
 			if(Input.anyKeyDown) {
+				IsPause = 1;
 				StartCoroutine("SaveExam");
 			}
 			return ;
@@ -529,8 +530,7 @@ public class examword : MonoBehaviour {
 			
 			var jsonData = SimpleJSON.JSON.Parse(www.text.Trim());
 			int error = jsonData["error"].AsInt;
-			if(error == -1) yield break;
-			else if(error != 0) yield break;
+			if(error != 0) Global.Log("SaveExamLesson error - " + error);
 		}
 		else if(AppData.TestKind == 0)
 		{
@@ -582,8 +582,7 @@ public class examword : MonoBehaviour {
 			
 			var jsonData = SimpleJSON.JSON.Parse(www.text.Trim());
 			int error = jsonData["error"].AsInt;
-			if(error == -1) yield break;
-			else if(error != 0) yield break;
+			if(error != 0) Global.Log("SaveExamBook error - " + error);
 		}
 		Application.LoadLevel("main");
 	}

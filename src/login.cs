@@ -276,18 +276,6 @@ public class login : MonoBehaviour
 
     }
 
-    static int NewVcode()
-    {
-        byte[] bytes = new byte[4];
-
-        using (RandomNumberGenerator rng = RandomNumberGenerator.Create())
-        {
-            rng.GetBytes(bytes);
-        }
-
-        return 100000 + (int)(BitConverter.ToUInt32(bytes, 0) % 900000);
-    }
-
     IEnumerator CheckVersion()
     {
         string url = Global.WebServer + "version.php";
@@ -898,7 +886,6 @@ public class login : MonoBehaviour
             yield break;
         }
 
-        int vcode = NewVcode();
         string phone = iRegPhone.text.Trim();
 
         url = Global.WebServer + "userreg.php";
@@ -906,7 +893,6 @@ public class login : MonoBehaviour
 
         pars.Add("act", "send");
         pars.Add("username", username);
-        pars.Add("vcode", vcode.ToString());
         pars.Add("phone", phone);
         pars.Add("from", Global.Platform + "_reg");
 
@@ -1287,13 +1273,11 @@ public class login : MonoBehaviour
 
         string url = Global.WebServer + "userreg.php";
         string username = WWW.EscapeURL(iForgetName.text.Trim());
-        int vcode = NewVcode();
 
         JSONStr pars = new JSONStr();
 
         pars.Add("act", "forget");
         pars.Add("username", username);
-        pars.Add("vcode", vcode.ToString());
         pars.Add("from", Global.Platform + "_forget");
 
         Global.Log("SendVcode vcode:" + url);
@@ -1465,8 +1449,6 @@ public class login : MonoBehaviour
 
     IEnumerator ActiveSendVcode()
     {
-        int vcode = NewVcode();
-
         JSONStr pars = new JSONStr();
 
         // send active code to user
@@ -1475,7 +1457,6 @@ public class login : MonoBehaviour
         pars = new JSONStr();
 
         pars.Add("act", "getvcode");
-        pars.Add("vcode", vcode.ToString());
         pars.Add("phone", Global.User.Phone);
         pars.Add("from", Global.Platform + "_active");
 

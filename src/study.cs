@@ -560,8 +560,8 @@ public class study : MonoBehaviour {
         Global.Log("SaveUserDayStatistic return - " + www.text);
         JSONNode jsonRoot;
         int error = 0;
-        jsonRoot = JSON.Parse(www.text.Trim());
-        error = jsonRoot["error"].AsInt;
+        jsonRoot = www.text.Trim() == "" ? null : JSON.Parse(www.text.Trim());
+        error = jsonRoot == null ? -1 : jsonRoot["error"].AsInt;
         if (error != 0) {
             Global.Log ("SaveUserDayStatistic error - " + www.text.Trim());
         }
@@ -581,7 +581,7 @@ public class study : MonoBehaviour {
 
         yield return www;
         Global.Log("SaveLessonRecord return - " + www.text);
-        jsonRoot = JSON.Parse(www.text.Trim());
+        jsonRoot = www.text.Trim() == "" ? null : JSON.Parse(www.text.Trim());
 
         /* 校正进度 */
         AppData.LessonInBox.Clear();
@@ -1874,7 +1874,7 @@ public class study : MonoBehaviour {
                 }
             }
         }
-        vMem.GetComponent<RectTransform>().sizeDelta = new Vector2(560, 140*AppData.CurrentWord.MemList.Count);
+        vMem.GetComponent<RectTransform>().sizeDelta = new Vector2(560, 140*MemNList.Count);
         Global.Log ("MemNList.Count" + MemNList.Count);
         if (MemNList.Count == 0) {
             bNUse.interactable = false;

@@ -396,6 +396,8 @@ public class user : MonoBehaviour
                 vertices[i] = new Vector3(Mathf.Cos(angleStart) * radius, Mathf.Sin(angleStart) * radius, 0f);
                 angleStart -= radian;
             }
+            // The next slice starts at this slice's last rim point.
+            angleStart += radian;
 
             // Fan layout: triangle n is (centre, rim n, rim n+1). For 270 triangles the last one
             // uses vertices 0, 270 and 271, the final rim point.
@@ -456,10 +458,11 @@ public class user : MonoBehaviour
             modalWaitting.ClosePanel();
             yield break;
         }
-        JSONNode root = JSON.Parse(wwww.text.Trim());
-        // Any non-zero error code abandons the load, leaving every statistic at its previous value
-        // and ShowUserData uncalled.
-        int error = root["error"].AsInt;
+        JSONNode root = null;
+        try { root = JSON.Parse(wwww.text.Trim()); } catch (System.Exception) { }
+        // A reply that is not JSON or any non-zero error code abandons the load, leaving every
+        // statistic at its previous value and ShowUserData uncalled.
+        int error = root == null ? -1 : root["error"].AsInt;
         if (error != 0) {
             modalWaitting.ClosePanel();
             yield break;

@@ -78,9 +78,11 @@ public class ExamTests : AppTest
 			Engine.Wait(3.1);
 		}
 		Assert.Equal(EndPage(15, 13), Text("tIntro"));
-		Tap(0.5);
+		Engine.Tap();
+		Engine.Frame();
+		Tap(0.5);       // a second tap while saving saves nothing more
 		Assert.Equal("main", Engine.Scene);
-		Assert.Contains("词书测试：13/15", Report());
+		Assert.Single(System.Text.RegularExpressions.Regex.Matches(Report(), "词书测试：13/15"));
 	}
 
 	[Fact]
@@ -117,13 +119,14 @@ public class ExamTests : AppTest
 		["过剩的，剩余的"] = "surplus", ["固若金汤的，无法攻破的"] = "impregnable", ["美丽"] = "metis", ["死神"] = "thanatos" };
 	static readonly string[] Right = { "centripetal", "discreet", "stalagmite", "Zeus", "Medusa", "Prometheus", "Mnemosyne" };
 
-	// a new user as login's bReg flow makes one (the app picks the code the server sends)
+	// a new user as login's bReg flow makes one, with the code the server sends
 	static void Register(string name)
 	{
-		foreach (string body in new[] { "act=send&username=" + name + "&vcode=2468&phone=13900000123&from=android_reg",
-			"act=reg&username=" + name + "&pwd=secret12&phone=13900000123&vcode=2468&from=soft" })
-			new WWW("http://www.word-app.example/api/userreg.php", Encoding.UTF8.GetBytes(body));
+		string code = SentCode(() => Post("act=send&username=" + name + "&phone=13900000123&from=android_reg"));
+		Post("act=reg&username=" + name + "&pwd=secret12&phone=13900000123&vcode=" + code + "&from=soft");
 	}
+
+	static void Post(string body) => new WWW("http://www.word-app.example/api/userreg.php", Encoding.UTF8.GetBytes(body));
 
 	// pages through the memory test up to its score page; answer = false leaves every question to time out
 	static List<string> RunMemoryTest(bool answer)

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text;
-using System.Text.RegularExpressions;
 using SimpleJSON;
 using UnityEngine;
 using Xunit;
@@ -20,16 +19,7 @@ public class LoginTests : AppTest
 		Load("login", seconds);
 	}
 
-	// The verification code the server "sends" while the button's request runs.
-	static string SentCode(string button)
-	{
-		TextWriter old = Console.Out;
-		StringWriter sms = new StringWriter();
-		Console.SetOut(sms);
-		try { Click(button, 0.5); }
-		finally { Console.SetOut(old); }
-		return Regex.Match(sms.ToString(), @"code (\d+)").Groups[1].Value;
-	}
+	static string SentCode(string button) => SentCode(() => Click(button, 0.5));
 
 	static JSONNode Server(string body) =>
 		JSON.Parse(new WWW("http://www.word-app.example/api/word/userinfo.php", Encoding.UTF8.GetBytes(body)).text);
@@ -223,6 +213,9 @@ public class LoginTests : AppTest
 		Click("bForgetOk");
 		Modal("重置密码成功！");
 		Assert.Null(Find("pForget"));
+		// the code is the server's: one named in the request does not reset another user's password
+		new WWW("http://www.word-app.example/api/userreg.php", Encoding.UTF8.GetBytes("act=forget&username=student3&vcode=123456&from=android_forget"));
+		Assert.Equal(-5, Server("act=reset&username=student3&pwd=hacked1&vcode=123456")["error"].AsInt);
 
 		Type("iUserName", "student1");
 		Type("iPassword", "pass123");

@@ -129,14 +129,15 @@ public class RulesTests : AppTest
 	}
 
 	[Fact]
-	public void BookRecordKeepsTheFurthestOfRepeatedLessonsAndBuildsTheHardWordsLesson()
+	public void BookRecordKeepsTheFurthestOfRepeatedLessonsAndBuildsEachBooksHardWordsLesson()
 	{
 		LogIn();
 		string row = "{{\"user_id\":\"1001\",\"book_id\":\"10001\",\"lesson_id\":\"{0}\",\"box_id\":\"{1}\",\"study_time\":\"2024-09-0{2} 10:00:00\","
 			+ "\"study_loop\":\"{3}\",\"complete_word\":\"all\",\"word_array\":\"\",\"word_mem\":\"\",\"word_status\":\"{4}\",\"lesson_timer\":\"60\"}}";
 		string reply = "{\"error\":0,\"lesson_list\":[" + string.Join(",",
-			string.Format(row, 101, 4, 1, 1, ""), string.Format(row, 101, 5, 2, 1, ""), string.Format(row, 101, 6, 3, 0, ""),
-			string.Format(row, 0, 2, 4, 0, "12,0,3,0;99,0,1,0;x;13,1,2,7;")) + "]}";
+			string.Format(row, 101, 6, 1, 0, ""), string.Format(row, 101, 4, 1, 1, ""), string.Format(row, 101, 5, 2, 1, ""),
+			string.Format(row, 101, 6, 3, 0, ""), string.Format(row, 0, 2, 4, 0, "12,0,3,0;99,0,1,0;x;13,1,2,7;"),
+			string.Format(row, 0, 3, 5, 0, "26,0,1,0;").Replace("10001", "10002")) + "]}";
 		AppData.LessonInBox.Clear();
 		Assert.Equal(0, Global.LoadBookRecord(reply));
 		AppData.LessonInfo l101 = AppData.GetLessonById(101, 10001);
@@ -146,7 +147,9 @@ public class RulesTests : AppTest
 		Assert.Equal("初中英语七年级上册难点单词汇总", hard.LessonName);
 		Assert.Equal(new[] { 12, 13 }, hard.WordList.Select(w => w.WordId));   // unknown and broken items skipped
 		Assert.Equal(7, AppData.GetWordById(13).UseMemId);
-		Assert.Equal(new[] { 101, 0 }, AppData.LessonInBox.Select(t => t.lesson_id));
+		Assert.Equal(Global.WHITEBOX, hard.BoxId);
+		Assert.Equal(Global.YELLOWBOX, AppData.GetLessonById(0, 10002).BoxId);   // each book's hard words lesson keeps its own record
+		Assert.Equal(new[] { "10001:101", "10001:0", "10002:0" }, AppData.LessonInBox.Select(t => t.book_id + ":" + t.lesson_id));
 		Assert.Null(Global.User.RecordLesson);
 
 		Assert.Equal(-1, Global.LoadBookRecord("{\"error\":-4}"));

@@ -42,6 +42,16 @@ public class ScreenTests : AppTest
 		Click("bBook");
 		Assert.Equal("初中英语七年级下册", Find("item0").GetComponentInChildren<Text>().text);
 		Assert.Equal("初中英语七年级上册", Find("item1").GetComponentInChildren<Text>().text);
+
+		// with the network down the choice fails with a message and the book stays
+		Get<Toggle>("item1").isOn = true;
+		StopBackend();
+		Click("bOk", 0.5);
+		Assert.Equal("网络连接失败，请检查网络再重新尝试", Modal());
+		Click("button1");
+		Assert.False(ModalWaitting.Instance().modalPanelObject.activeSelf);
+		Click("bCancel");
+		Assert.Equal("初中英语七年级下册\n第一单元", Text("tLesson"));
 	}
 
 	[Fact]
@@ -203,6 +213,14 @@ public class ScreenTests : AppTest
 		Assert.Contains("小明(student1) 的学习报告", view.text);
 		Assert.Contains("<td>掌握单词数</td><td>10</td><td>本班平均 5</td>", view.text);
 		Click("bBack");
+		Assert.Equal("main", Engine.Scene);
+
+		// with the network down the waiting panel gives way to a message that leads back
+		StopBackend();
+		Click("bData", 0.1);
+		Assert.False(ModalWaitting.Instance().modalPanelObject.activeSelf);
+		Assert.Equal("学习报告加载失败，请检查网络再重新尝试", Modal());
+		Click("button1");
 		Assert.Equal("main", Engine.Scene);
 	}
 }

@@ -292,6 +292,13 @@ public class StudyTests : AppTest
 		}
 		Click("bBack", 0.2);
 		Assert.Equal("17,", Record(102)["word_mem"].Value);
+
+		// with the network down, back still leaves for main
+		Click("bStudy", 1.2);
+		Click("bSpell");
+		StopBackend();
+		Click("bBack", 0.2);
+		Assert.Equal("main", Engine.Scene);
 	}
 
 	[Fact]

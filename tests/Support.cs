@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Http;
 using System.Reflection;
 using System.Reflection.Emit;
+using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Builder;
 using SimpleJSON;
 using UnityEngine;
@@ -16,7 +17,7 @@ using Xunit;
 
 public abstract class AppTest : IDisposable
 {
-	readonly WebApplication server;
+	WebApplication server;
 
 	protected AppTest()
 	{
@@ -37,9 +38,28 @@ public abstract class AppTest : IDisposable
 		Scenes.Install();
 	}
 
-	public void Dispose()
+	// The network goes down: every request from here on fails.
+	protected void StopBackend()
 	{
 		BackendServer.Stop(server);
+		server = null;
+	}
+
+	// The verification code the server "sends" while the action runs.
+	protected static string SentCode(Action action)
+	{
+		TextWriter old = Console.Out;
+		StringWriter sms = new StringWriter();
+		Console.SetOut(sms);
+		try { action(); }
+		finally { Console.SetOut(old); }
+		return Regex.Match(sms.ToString(), @"code (\d+)").Groups[1].Value;
+	}
+
+	public void Dispose()
+	{
+		if (server != null)
+			BackendServer.Stop(server);
 		Directory.Delete(Engine.DataPath, true);
 	}
 

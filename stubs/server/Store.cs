@@ -75,17 +75,17 @@ namespace WordServer
 					if (!Regex.IsMatch(f["phone"], @"^[0-9]{11}$")) return Err(-24);
 					if (Users.Any(u => u["phone"] == f["phone"])) return Err(-25);
 					if (ByName(f["username"]) != null) return Err(-26);
-					return Sent(SendCode(f["phone"], f["vcode"]));
+					return Sent(SendCode(f["phone"]));
 				case "userreg.php:reg": return Register(f);
 				case "userreg.php:forget":
 				{
 					Row u = ByName(f["username"]);
-					return u == null ? Err(-26) : Sent(SendCode(u["phone"], f["vcode"]));
+					return u == null ? Err(-26) : Sent(SendCode(u["phone"]));
 				}
 				case "userreg.php:getvcode":
 					if (!Regex.IsMatch(f["phone"], @"^[0-9]{11}$")) return Err(-24);
 					if (!Users.Any(u => u["phone"] == f["phone"])) return Err(-25);
-					return Sent(SendCode(f["phone"], f["vcode"]));
+					return Sent(SendCode(f["phone"]));
 				case "userreg.php:active":
 				{
 					Row u = ById(f["id"]);
@@ -199,8 +199,10 @@ namespace WordServer
 		}
 
 		//0 sent; -27 within 60 s; -28 too many a day
-		int SendCode(string phone, string code)
+		//the code is the server's own: whoever asks for it does not learn it
+		int SendCode(string phone)
 		{
+			string code = RandomNumberGenerator.GetInt32(100000, 1000000).ToString();
 			List<Code> mine = Codes.Where(c => c.Phone == phone).ToList();
 			if (mine.Any(c => c.Time > DateTime.Now.AddSeconds(-60))) return -27;
 			if (mine.Count(c => c.Time > DateTime.Now.AddDays(-1)) >= I(Config["code_per_day"])) return -28;
