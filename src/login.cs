@@ -1994,7 +1994,8 @@ public class login : MonoBehaviour
                             break;
                         }
 
-                        if (xNode["box_id"].AsInt > LoginJson["lesson_list"][i]["box_id"].AsInt)
+                        if (xNode["study_loop"].AsInt == LoginJson["lesson_list"][i]["study_loop"].AsInt
+                            && xNode["box_id"].AsInt > LoginJson["lesson_list"][i]["box_id"].AsInt)
                         {
                             HaveSame = 1;
                             break;
@@ -2071,7 +2072,7 @@ public class login : MonoBehaviour
             {
 
                 AppData.LessonInfo xLesson =
-                    AppData.GetLessonById(jNode["lesson_id"].AsInt, 0);
+                    AppData.GetLessonById(jNode["lesson_id"].AsInt, jNode["book_id"].AsInt);
 
                 xLesson.BoxId = jNode["box_id"].AsInt;
                 xLesson.StudyTime = DateTime.Parse(jNode["study_time"].Value);
@@ -2268,7 +2269,7 @@ public class login : MonoBehaviour
                     Global.Log("RecordLesson - book_id:" + xLesson.BookId + " lesson_id:" + xLesson.LessonId + " box_id:" + xLesson.BoxId
                         + "study_loop:" + xLesson.StudyLoop);
 
-                    Global.User.RecordLesson = AppData.GetLessonById(xLesson.LessonId, 0);
+                    Global.User.RecordLesson = AppData.GetLessonById(xLesson.LessonId, xLesson.BookId);
                 }
 
 
