@@ -1,4 +1,4 @@
-// Word test and memory test (issue 8): reached from main or the first log-in, run against the in-process backend.
+// Word test and memory test: reached from main or the first log-in, run against the in-process backend.
 using System;
 using System.Collections.Generic;
 using System.Linq;

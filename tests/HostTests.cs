@@ -1,4 +1,4 @@
-// The host's own jobs (issue 4): scenes built by the host's scene builder and run by the engine's frame loop.
+// The host's own jobs: scenes built by the host's scene builder and run by the engine's frame loop.
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,4 @@
-// Login screen jobs (issue 6): start-up, log-in, registration, password reset, activation, quit, test screen.
+// Login screen jobs: start-up, log-in, registration, password reset, activation, quit, test screen.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,4 +1,4 @@
-// Rules the study jobs rest on (issue 3): WordSort's queue, Global's record and due-day readers, AppData's due lesson,
+// Rules the study jobs rest on: WordSort's queue, Global's record and due-day readers, AppData's due lesson,
 // joined as the program joins them: AppData filled by the real log-in from the server's .dat files and records.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Book, dictionary, profile and report screens (issue 9), reached from main after a real log-in.
+// Book, dictionary, profile and report screens, reached from main after a real log-in.
 using System.Linq;
 using SimpleJSON;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// The study screen's jobs (issue 7): main -> study, the white, yellow, green and blue rounds, the end of a lesson,
+// The study screen's jobs: main -> study, the white, yellow, green and blue rounds, the end of a lesson,
 // focus words, mnemonics and the assistant, run through the host's scenes against the in-process backend.
 using System;
 using System.Linq;
