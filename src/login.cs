@@ -66,7 +66,7 @@ public class login : MonoBehaviour
 
     private ModalPanel modalPanel;
     private ModalWaitting modalWaitting;
-    private int aUp = 1;
+    private int alphaRising = 1;
 
     private List<TinyUserInfo> TinyUserList = new List<TinyUserInfo>();
 
@@ -184,24 +184,24 @@ public class login : MonoBehaviour
             tmpPointNum = 0;
         }
 
-        if (aUp == 1)
+        if (alphaRising == 1)
         {
             lightAlpha += LIGHT_SPEED;
 
             if (lightAlpha >= 1)
             {
-                aUp = 0;
+                alphaRising = 0;
                 lightAlpha = 1;
                 return;
             }
         }
-        else if (aUp == 0)
+        else if (alphaRising == 0)
         {
             lightAlpha -= LIGHT_SPEED;
 
             if (lightAlpha <= 0)
             {
-                aUp = 1;
+                alphaRising = 1;
                 lightAlpha = 0;
             }
         }
@@ -375,10 +375,10 @@ public class login : MonoBehaviour
         Md5Ipa = xJsonString["md5_ipa"].Value;
 		
 		SpriteAct.GenScriptList();
-		SpriteAct.SetScript("AssistantFuzi","Welcome",urlWelcomeFuzi);
-		SpriteAct.SetScript("AssistantBobo","Welcome",urlWelcomeBobo);
-		SpriteAct.SetScript("AssistantWanzi","Welcome",urlWelcomeWanzi);
-		SpriteAct.SetScript("AssistantLily","Welcome",urlWelcomeLily);
+		SpriteAct.SetScript(Global.ASSISTANT_FUZI,"Welcome",urlWelcomeFuzi);
+		SpriteAct.SetScript(Global.ASSISTANT_BOBO,"Welcome",urlWelcomeBobo);
+		SpriteAct.SetScript(Global.ASSISTANT_WANZI,"Welcome",urlWelcomeWanzi);
+		SpriteAct.SetScript(Global.ASSISTANT_LILY,"Welcome",urlWelcomeLily);
 		
         if (update == 2)
         {
@@ -420,8 +420,7 @@ public class login : MonoBehaviour
         string filePath;
 
         // check Ipa data
-        string startTimeIpa = "##Start Load Ipa & Sen & Word: ";
-        Global.Log(startTimeIpa + System.DateTime.Now.Ticks.ToString().Insert(11, "."));
+        Global.Log("##Start Load Ipa & Sen & Word: " + System.DateTime.Now.Ticks.ToString().Insert(11, "."));
 
         filePath = Application.persistentDataPath + "/w_ipa.dat";
 
@@ -434,9 +433,7 @@ public class login : MonoBehaviour
 
         if (System.IO.File.Exists(filePath))
         {
-            string IpaMd5 = BuildFileMd5(filePath);
-
-            if (Md5Ipa != IpaMd5)
+            if (Md5Ipa != BuildFileMd5(filePath))
             {
                 NeedDownIpa = 1;
             }
@@ -447,7 +444,6 @@ public class login : MonoBehaviour
         }
 
         string Ipa = "";
-        string startTimeIpa1;
 
         if (NeedDown == 1 || NeedDownIpa == 1)
         {
@@ -475,16 +471,14 @@ public class login : MonoBehaviour
         }
         else
         {
-            startTimeIpa1 = "##Start Decompress: ";
-            Global.Log(startTimeIpa1 + System.DateTime.Now.Ticks.ToString().Insert(11, "."));
+            Global.Log("##Start Decompress: " + System.DateTime.Now.Ticks.ToString().Insert(11, "."));
             localFile = new WWW("file:///" + Application.persistentDataPath + "/w_ipa.dat");
             yield return localFile;
 
             Ipa = System.Text.Encoding.UTF8.GetString(
                ZlibStream.UncompressBuffer(Convert.FromBase64String(localFile.text)));
 
-            string endTimeIpa1 = "##End Decompress: ";
-            Global.Log(endTimeIpa1 + System.DateTime.Now.Ticks.ToString().Insert(11, "."));
+            Global.Log("##End Decompress: " + System.DateTime.Now.Ticks.ToString().Insert(11, "."));
         }
 
 
@@ -512,9 +506,7 @@ public class login : MonoBehaviour
 
         if (System.IO.File.Exists(filePath))
         {
-            string SenMd5 = BuildFileMd5(filePath);
-
-            if (Md5Sen != SenMd5)
+            if (Md5Sen != BuildFileMd5(filePath))
             {
                 NeedDownSen = 1;
             }
@@ -589,9 +581,7 @@ public class login : MonoBehaviour
 
         if (System.IO.File.Exists(filePath))
         {
-            string WordMd5 = BuildFileMd5(filePath);
-
-            if (Md5Word != WordMd5)
+            if (Md5Word != BuildFileMd5(filePath))
             {
                 NeedDownWord = 1;
             }
@@ -666,8 +656,7 @@ public class login : MonoBehaviour
 
         Downloading = false;
 
-        string endTimeIpa = "##End Load Ipa & Sen & Word: ";
-        Global.Log(endTimeIpa + System.DateTime.Now.Ticks.ToString().Insert(11, "."));
+        Global.Log("##End Load Ipa & Sen & Word: " + System.DateTime.Now.Ticks.ToString().Insert(11, "."));
 
         ShowButton();
         aWelcome.Play();
@@ -916,9 +905,9 @@ public class login : MonoBehaviour
             yield break;
         }
 
-        JSONNode xJsonString1 = JSON.Parse(localFile.text.Trim());
+        JSONNode sendJson = JSON.Parse(localFile.text.Trim());
 
-        errorId = xJsonString1["error"].AsInt;
+        errorId = sendJson["error"].AsInt;
 
         if (errorId == -24)
         {
@@ -952,16 +941,16 @@ public class login : MonoBehaviour
 
         }
 
-        int UserStatus = xJsonString1["send_ret"].AsInt;
+        int sendRet = sendJson["send_ret"].AsInt;
 
-        if (UserStatus == 1)
+        if (sendRet == 1)
         {
             bRegVcode.GetComponentInChildren<Text>().text = "发送成功";
             bRegVcode.interactable = false;
         }
         else
         {
-            modalPanel.ChoiceOne("验证码发送失败(id:10501 - " + UserStatus + ")，请重新尝试", "确定", ModalClose);
+            modalPanel.ChoiceOne("验证码发送失败(id:10501 - " + sendRet + ")，请重新尝试", "确定", ModalClose);
             yield break;
         }
 
@@ -1326,11 +1315,11 @@ public class login : MonoBehaviour
 
         }
 
-        int UserStatus = xJsonString["send_ret"].AsInt;
+        int sendRet = xJsonString["send_ret"].AsInt;
 
-        if (UserStatus != 1)
+        if (sendRet != 1)
         {
-            modalPanel.ChoiceOne("验证码发送失败(id:10801 - " + UserStatus + ")，请重新尝试", "确定", ModalClose);
+            modalPanel.ChoiceOne("验证码发送失败(id:10801 - " + sendRet + ")，请重新尝试", "确定", ModalClose);
             yield break;
         }
 
@@ -1453,9 +1442,6 @@ public class login : MonoBehaviour
 
         // send active code to user
         string url = Global.WebServer + "userreg.php";
-
-        pars = new JSONStr();
-
         pars.Add("act", "getvcode");
         pars.Add("phone", Global.User.Phone);
         pars.Add("from", Global.Platform + "_active");
@@ -1480,9 +1466,9 @@ public class login : MonoBehaviour
             yield break;
         }
 
-        JSONNode xJsonString1 = JSON.Parse(localFile.text.Trim());
+        JSONNode xJsonString = JSON.Parse(localFile.text.Trim());
 
-        int errorId = xJsonString1["error"].AsInt;
+        int errorId = xJsonString["error"].AsInt;
 
         if (errorId == -24)
         {
@@ -1511,11 +1497,11 @@ public class login : MonoBehaviour
 
         }
 
-        int UserStatus = xJsonString1["send_ret"].AsInt;
+        int sendRet = xJsonString["send_ret"].AsInt;
 
-        if (UserStatus != 1)
+        if (sendRet != 1)
         {
-            modalPanel.ChoiceOne("验证码发送失败(id:11001 - " + UserStatus + ")，请重新尝试", "确定", ModalClose);
+            modalPanel.ChoiceOne("验证码发送失败(id:11001 - " + sendRet + ")，请重新尝试", "确定", ModalClose);
             yield break;
         }
 
@@ -1642,7 +1628,7 @@ public class login : MonoBehaviour
         Global.User.Sex = LoginJson["sex"].AsInt;
         Global.User.UserGroup = LoginJson["user_group"].AsInt;
         Global.User.MemoryEngine = LoginJson["memory_engine"].AsInt;
-        Global.User.TrueMemoryEngine = (int)System.Math.Floor((double)((Global.User.MemoryEngine + 4) / 5.0));
+        Global.User.TrueMemoryEngine = (int)System.Math.Floor((Global.User.MemoryEngine + 4) / 5.0);
         Global.User.LogLevel = LoginJson["user_log_level"].AsInt;
         Global.User.ClassId = LoginJson["class_id"].AsInt;
         Global.User.SchoolId = LoginJson["school_id"].AsInt;
@@ -1667,35 +1653,35 @@ public class login : MonoBehaviour
 
                 switch (BookLexiconId)
                 {
-                    case 1:
+                    case Global.LEXICON_JUNIOR:
                         Global.User.EnableJunior = 1;
                         break;
 
-                    case 2:
+                    case Global.LEXICON_SENIOR:
                         Global.User.EnableSenior = 1;
                         break;
 
-                    case 4:
+                    case Global.LEXICON_CET4:
                         Global.User.EnableCet4 = 1;
                         break;
 
-                    case 5:
+                    case Global.LEXICON_PRIMARY:
                         Global.User.EnablePrimary = 1;
                         break;
 
-                    case 6:
+                    case Global.LEXICON_CET6:
                         Global.User.EnableCet6 = 1;
                         break;
 
-                    case 7:
+                    case Global.LEXICON_POST:
                         Global.User.EnablePost = 1;
                         break;
 
-                    case 8:
+                    case Global.LEXICON_IELTS:
                         Global.User.EnableIelts = 1;
                         break;
 
-                    case 9:
+                    case Global.LEXICON_TOEFL:
                         Global.User.EnableToefl = 1;
                         break;
 
@@ -1716,8 +1702,8 @@ public class login : MonoBehaviour
 
         if (Global.User.CurrentBookId == 0)
         {
-            Global.User.CurrentBookId = 30001;
-            Global.User.CurrentLexiconId = 3;
+            Global.User.CurrentBookId = Global.FREE_BOOK_ID;
+            Global.User.CurrentLexiconId = Global.LEXICON_FREE;
         }
         else
         {
@@ -1727,8 +1713,8 @@ public class login : MonoBehaviour
             if (Global.User.CurrentBookId<10000)
             {
                 Global.Warn("currentBookId"+Global.User.CurrentBookId);
-                Global.User.CurrentBookId = 30001;
-                Global.User.CurrentLexiconId = 3;
+                Global.User.CurrentBookId = Global.FREE_BOOK_ID;
+                Global.User.CurrentLexiconId = Global.LEXICON_FREE;
 
 
             }
@@ -1741,13 +1727,13 @@ public class login : MonoBehaviour
 
         if (Global.User.Assistant.Trim()=="")
         {
-            Global.User.Assistant = "AssistantWanzi";
+            Global.User.Assistant = Global.ASSISTANT_WANZI;
 		}
 
         if (!Global.UserPermission(Global.User.CurrentBookId))
         {
-            Global.User.CurrentBookId = 30001;
-            Global.User.CurrentLexiconId = 3;
+            Global.User.CurrentBookId = Global.FREE_BOOK_ID;
+            Global.User.CurrentLexiconId = Global.LEXICON_FREE;
         }
 
         if (LoginJson["statistic"].Count == 0)
@@ -1792,8 +1778,7 @@ public class login : MonoBehaviour
         }
 
         ShowMsg("正在配置个性化多核记忆引擎IMME");
-        string startTime = "##Start Load Book & Lesson: ";
-        Global.Log(startTime + System.DateTime.Now.Ticks.ToString().Insert(11, "."));
+        Global.Log("##Start Load Book & Lesson: " + System.DateTime.Now.Ticks.ToString().Insert(11, "."));
 
         string filePath = Application.persistentDataPath + "/w_book.dat";
 
@@ -1859,7 +1844,7 @@ public class login : MonoBehaviour
             xBookInfo.BookVerId = int.Parse(sArray[4]);
             xBookInfo.BookType = int.Parse(sArray[5]);
 
-            if (xBookInfo.LexiconId == 3)
+            if (xBookInfo.LexiconId == Global.LEXICON_FREE)
             {
                 xBookInfo.UserPermission = true;
             }
@@ -1964,8 +1949,7 @@ public class login : MonoBehaviour
 
         Downloading = false;
 
-        string endTime = "##End Load Book & Lesson: ";
-        Global.Log(endTime + System.DateTime.Now.Ticks.ToString().Insert(11, "."));
+        Global.Log("##End Load Book & Lesson: " + System.DateTime.Now.Ticks.ToString().Insert(11, "."));
 
         AppData.BelvotoNow = DateTime.Parse(LoginJson["server_time"]);
         AppData.CurrentUserLoginTime = AppData.BelvotoNow;
