@@ -63,16 +63,16 @@ public class study : MonoBehaviour {
     private const int STATE_FILL		= 8;
     private const int STATE_END			= 9;
 
-    private const int MEM_BY_HOMONYM_TYPE_1     = 1;
-    private const int MEM_BY_ASSOCIATION_TYPE_3 = 2;
-    private const int MEM_BY_WORD_TYPE_2        = 3;
-    private const int MEM_BY_SIMILE_TYPE_3      = 4;
+    private const int MEM_BY_HOMONYM_TYPE       = 1;
+    private const int MEM_BY_ASSOCIATION_TYPE   = 2;
+    private const int MEM_BY_WORD_TYPE          = 3;
+    private const int MEM_BY_SIMILE_TYPE        = 4;
     private const int MEM_BY_NET_TYPE           = 5;
     private const int MEM_BY_USER_TYPE          = 6;
 
     private int StudyState;
 
-    private int RemainMS;
+    private int RemainSec;
 
 		private int UseDivide;
 
@@ -256,13 +256,13 @@ public class study : MonoBehaviour {
 	void OnClick(string bName)
     {
         Global.User.TodayValidSec += ValidCountSec;
-        if (Global.User.CurrentLesson.BoxId == 2) {
+        if (Global.User.CurrentLesson.BoxId == Global.LSTATUS_WHITE) {
             Global.User.TodayWhiteValidSec += ValidCountSec;
-        } else if (Global.User.CurrentLesson.BoxId == 3) {
+        } else if (Global.User.CurrentLesson.BoxId == Global.LSTATUS_YELLOW) {
             Global.User.TodayYellowValidSec += ValidCountSec;
-        } else if (Global.User.CurrentLesson.BoxId == 4) {
+        } else if (Global.User.CurrentLesson.BoxId == Global.LSTATUS_GREEN) {
             Global.User.TodayGreenValidSec += ValidCountSec;
-        } else if (Global.User.CurrentLesson.BoxId == 5) {
+        } else if (Global.User.CurrentLesson.BoxId == Global.LSTATUS_BLUE) {
             Global.User.TodayBlueValidSec += ValidCountSec;
         }
         Global.User.CurrentLesson.LessonTimer += ValidCountSec;
@@ -357,12 +357,12 @@ public class study : MonoBehaviour {
 				}
 				else {
 					if (bName.Length == 2) {
-						int ki = bName [1];
-						Global.Log ("OnClick Studystate " + StudyState + " press board key is not null" + ki);
-						if (65 <= ki && ki <= 90) {
-							ki += 32;
+						int keyCode = bName [1];
+						Global.Log ("OnClick Studystate " + StudyState + " press board key is not null" + keyCode);
+						if (65 <= keyCode && keyCode <= 90) {
+							keyCode += 32;
 						}
-						OnKeyClick (ki);
+						OnKeyClick (keyCode);
 					}
 				}
 	}
@@ -427,7 +427,7 @@ public class study : MonoBehaviour {
             if (WordSort.IsWordRemember(AppData.CurrentWord.WordId)) {
                 Global.User.CurrentLesson.CompleteWordList.Add(AppData.CurrentWord.WordId);
                 Global.AddConverWord(AppData.CurrentWord.WordId);
-                    if (Global.User.CurrentBoxId == 5) {
+                    if (Global.User.CurrentBoxId == Global.LSTATUS_BLUE) {
                             Global.User.TodayCompleteWord++;
                     }
             }
@@ -474,7 +474,7 @@ public class study : MonoBehaviour {
 
         HideAll();
 
-        if (Global.User.CurrentBoxId == 2 && Global.User.CurrentLesson.StudyLoop == 0) {
+        if (Global.User.CurrentBoxId == Global.LSTATUS_WHITE && Global.User.CurrentLesson.StudyLoop == 0) {
 
             modalWaitting.Show("正在保存数据，请稍候...");
             StopAllCoroutines();
@@ -498,11 +498,11 @@ public class study : MonoBehaviour {
 
         float todayZhuanzhu = 0; 
         if (Global.User.TodayStudySec != 0) {
-            todayZhuanzhu = (100.0f * (Global.User.TodayValidSec + Global.User.TodayExamSec) / (float)Global.User.TodayStudySec);
+            todayZhuanzhu = (100.0f * (Global.User.TodayValidSec + Global.User.TodayExamSec) / Global.User.TodayStudySec);
         }
         float totalZhuanzhu = 0;
         if ((Global.User.TotalStudySec + Global.User.TodayStudySec) != 0) {
-            totalZhuanzhu = (100.0f * (Global.User.TotalValidSec + Global.User.TotalExamSec + Global.User.TodayValidSec + Global.User.TodayExamSec) / (float)(Global.User.TotalStudySec + Global.User.TodayStudySec));
+            totalZhuanzhu = (100.0f * (Global.User.TotalValidSec + Global.User.TotalExamSec + Global.User.TodayValidSec + Global.User.TodayExamSec) / (Global.User.TotalStudySec + Global.User.TodayStudySec));
         }
 
         tEndTip.text =
@@ -568,9 +568,9 @@ public class study : MonoBehaviour {
 
 
         if (isComplete == 1) {
-                int bookType = Global.User.CurrentLesson.BoxId;
+                int oldBoxId = Global.User.CurrentLesson.BoxId;
                 SetLessonComplete(Global.User.CurrentLesson);
-                www = Global.SaveLessonRecord(1, bookType);
+                www = Global.SaveLessonRecord(1, oldBoxId);
         }
         else {
                 www = Global.SaveLessonRecord(0, 0);
@@ -638,7 +638,7 @@ public class study : MonoBehaviour {
                         AppData.StudyWordList.Add (twi.WordId);
                     }
                 }
-                Global.User.CurrentLesson.BoxId = 3;
+                Global.User.CurrentLesson.BoxId = Global.LSTATUS_YELLOW;
                 WordSort.InitWord(Global.User.CurrentLesson, Global.User.TrueMemoryEngine);
 
                 Global.Log("CurrentBoxId " + Global.User.CurrentBoxId 
@@ -659,11 +659,11 @@ public class study : MonoBehaviour {
 
                 float todayZhuanzhu = 0;
                 if (Global.User.TodayStudySec != 0) {
-                    todayZhuanzhu = (100.0f * (Global.User.TodayValidSec + Global.User.TodayExamSec) / (float)Global.User.TodayStudySec);
+                    todayZhuanzhu = (100.0f * (Global.User.TodayValidSec + Global.User.TodayExamSec) / Global.User.TodayStudySec);
                 }
                 float totalZhuanzhu = 0;
                 if ((Global.User.TotalStudySec + Global.User.TodayStudySec) != 0) {
-                    totalZhuanzhu = (100.0f * (Global.User.TotalValidSec + Global.User.TotalExamSec + Global.User.TodayValidSec + Global.User.TodayExamSec) / (float)(Global.User.TotalStudySec + Global.User.TodayStudySec));
+                    totalZhuanzhu = (100.0f * (Global.User.TotalValidSec + Global.User.TotalExamSec + Global.User.TodayValidSec + Global.User.TodayExamSec) / (Global.User.TotalStudySec + Global.User.TodayStudySec));
                 }
 
                 tEndTip.text =
@@ -696,7 +696,7 @@ public class study : MonoBehaviour {
              * - 检测当前lesson是否有下一个box
              */
             if (lessonInfo.StudyLoop == 0) { /* 开发版完成 */
-                if (lessonInfo.BookType == 0) { /* 白皮书 */
+                if (lessonInfo.BookType == Global.BOOKTYPE_FOLLOW) { /* 白皮书 */
                     switch (lessonInfo.BoxId) {
                         case 0:
                         case 1:
@@ -716,7 +716,7 @@ public class study : MonoBehaviour {
                             lessonInfo.BoxId = Global.LSTATUS_YELLOW;
                             break;
                     }
-                } else if (lessonInfo.BookType == 1) { /* 常规书 */
+                } else if (lessonInfo.BookType == Global.BOOKTYPE_QUICK) { /* 常规书 */
                     switch (lessonInfo.BoxId) {
                         case 0:
                         case 1:
@@ -740,7 +740,7 @@ public class study : MonoBehaviour {
                     }
                 }
             } else {  /* 尝试版 */
-                if (lessonInfo.BookType == 0) { /* 白皮书 */
+                if (lessonInfo.BookType == Global.BOOKTYPE_FOLLOW) { /* 白皮书 */
                     switch (lessonInfo.BoxId) {
                         case 0:
                         case 1:
@@ -768,7 +768,7 @@ public class study : MonoBehaviour {
                             lessonInfo.BoxId = Global.LSTATUS_YELLOW;
                             break;
                     }
-                } else if (lessonInfo.BookType == 1) { /* 常规书 */
+                } else if (lessonInfo.BookType == Global.BOOKTYPE_QUICK) { /* 常规书 */
                     switch (lessonInfo.BoxId) {
                         case 0:
                         case 1:
@@ -821,8 +821,8 @@ public class study : MonoBehaviour {
 
         pWord.SetActive(true);
         pShow.SetActive(true);
-        RemainMS = 5; // 5 Sec
-        tSec.text = RemainMS.ToString();
+        RemainSec = Global.TIME_TO_SHOW;
+        tSec.text = RemainSec.ToString();
         tSec.gameObject.SetActive(true);
     }
 
@@ -901,7 +901,7 @@ public class study : MonoBehaviour {
                         Global.UserStatus.AssistantTiredTimes = 0;
                     }
                 } else {
-                    if(((float)Global.UserStatus.AssistantErrorTimesInLoop/(float)Global.UserStatus.AssistantTotalTimesInLoop) > 0.6f) {
+                    if(((float)Global.UserStatus.AssistantErrorTimesInLoop/Global.UserStatus.AssistantTotalTimesInLoop) > 0.6f) {
                         if(Global.UserStatus.AssistantTiredShortTimes == 0) {
                             SpriteAct.AddEvent("TiredShort1", 1);
                             Global.UserStatus.AssistantTiredShortTimes = 1;
@@ -969,13 +969,13 @@ public class study : MonoBehaviour {
 
 	private void CheckRemain()
 	{
-            if (RemainMS == 0) {
+            if (RemainSec == 0) {
 							return;
             }
 
-            RemainMS --;
-            tSec.text = RemainMS.ToString();
-            if (RemainMS == 0) {
+            RemainSec --;
+            tSec.text = RemainSec.ToString();
+            if (RemainSec == 0) {
                 if (StudyState == STATE_SPELL || StudyState == STATE_FILL || StudyState == STATE_GUESS) {
                     OnClick("o");
                     WordSort.SetResult(AppData.CurrentWord.WordId, false);
@@ -988,8 +988,7 @@ public class study : MonoBehaviour {
             }
 	}
 
-	void GoOnStudy(
-		) {
+	void GoOnStudy() {
             modalPanel.ClosePanel();
             Global.UserStatus.BackTimerStatus = 1;
             ValidCountSec = 0;
@@ -1048,8 +1047,8 @@ public class study : MonoBehaviour {
     void SetIpaExplain() {
         float w = 0;
         if (Global.User.CurrentBoxId == Global.LSTATUS_WHITE) {
-            foreach(float i in WList) {
-                w += i;
+            foreach (float charWidth in WList) {
+                w += charWidth;
             }
         } else {
             w = tWord.preferredWidth;
@@ -1123,11 +1122,11 @@ public class study : MonoBehaviour {
         PlaySound(0);
 
         pSpell.SetActive(true);
-        RemainMS = 30;
+        RemainSec = Global.TIME_TO_SPELL;
         if (AppData.CurrentWord.Word.Length > 7) {
-            RemainMS = 50;
+            RemainSec = 50;
         }
-        tSec.text = RemainMS.ToString();
+        tSec.text = RemainSec.ToString();
         tSec.gameObject.SetActive(true);
         tExplain.gameObject.SetActive(true);
         tWord.gameObject.SetActive(true);
@@ -1142,11 +1141,11 @@ public class study : MonoBehaviour {
 
         SetWord();
         pSpell.SetActive(true);
-        RemainMS = 30;
+        RemainSec = Global.TIME_TO_GUESS;
         if (AppData.CurrentWord.Word.Length > 7) {
-            RemainMS = 50;
+            RemainSec = 50;
         }
-        tSec.text = RemainMS.ToString();
+        tSec.text = RemainSec.ToString();
         tSec.gameObject.SetActive(true);
 
 					tExplain.gameObject.SetActive(true);
@@ -1164,11 +1163,11 @@ public class study : MonoBehaviour {
         OnClick("soundword");
 
         pSpell.SetActive(true);
-        RemainMS = 30;
+        RemainSec = Global.TIME_TO_FILL;
         if(AppData.CurrentWord.Word.Length > 7) {
-            RemainMS = 50;
+            RemainSec = 50;
         }
-        tSec.text = RemainMS.ToString();
+        tSec.text = RemainSec.ToString();
         tSec.gameObject.SetActive(true);
 
         tExplain.gameObject.SetActive(true);
@@ -1190,26 +1189,26 @@ public class study : MonoBehaviour {
             if (AppData.CurrentWord.Word.Length == 1) {
                 tWord.text = "_";
             } else if (Global.User.CurrentBoxId == Global.LSTATUS_YELLOW) {
-                int tmpShowLetters = 0;
-                int tWPos = 0;
+                int hideLetterCount = 0;
+                int maxStartPos = 0;
                 if (AppData.CurrentWord.Word.Length < 4) {
-                    tmpShowLetters = 2;
-                    tWPos = AppData.CurrentWord.Word.Length - 1;
+                    hideLetterCount = 2;
+                    maxStartPos = AppData.CurrentWord.Word.Length - 1;
                 } else if (AppData.CurrentWord.Word.Length >= 4 && AppData.CurrentWord.Word.Length < 8) {
-                    tmpShowLetters = 3;
-                    tWPos = AppData.CurrentWord.Word.Length - 2;
+                    hideLetterCount = 3;
+                    maxStartPos = AppData.CurrentWord.Word.Length - 2;
                 } else {
-                    tmpShowLetters = 4;
-                    tWPos = AppData.CurrentWord.Word.Length - 3;
+                    hideLetterCount = 4;
+                    maxStartPos = AppData.CurrentWord.Word.Length - 3;
                 }
-                int randomPos = UnityEngine.Random.Range(0, tWPos);
-                int hasShowCount = 0;
+                int randomPos = UnityEngine.Random.Range(0, maxStartPos);
+                int hiddenCount = 0;
 
                 for (int i = 0; i < AppData.CurrentWord.Word.Length; i++) {
                     if (IsLetter(AppData.CurrentWord.Word[i].ToString())) {
-                        if ((i >= randomPos) && (hasShowCount < tmpShowLetters)) {
+                        if ((i >= randomPos) && (hiddenCount < hideLetterCount)) {
                             tWord.text += "_";
-                            hasShowCount++;
+                            hiddenCount++;
                         } else {
                             tWord.text += AppData.CurrentWord.Word[i].ToString();
                         }
@@ -1404,29 +1403,29 @@ public class study : MonoBehaviour {
         }
     }
 
-	private void OnKeyClick (int ki)
+	private void OnKeyClick (int keyCode)
 	{
 		if (StudyState == STATE_SPELL || StudyState == STATE_GUESS || StudyState == STATE_FILL) {
-			if (97 <= ki && ki <= 122) {
+			if (97 <= keyCode && keyCode <= 122) {
                 if (keySound) {
                     KeyDownAudio.Play();
                 }
 
-				int showCount = 0;
+				int blankCount = 0;
 
                 for (currentIndexOfSen = 0; currentIndexOfSen < tWord.text.Length; currentIndexOfSen++) {
 					if (tWord.text [currentIndexOfSen] == '_') {
-						showCount++;
-						if (showCount == 1) {
+						blankCount++;
+						if (blankCount == 1) {
 							tWord.text =
-								tWord.text.Substring (0, currentIndexOfSen) + ((char)ki).ToString () +
+								tWord.text.Substring (0, currentIndexOfSen) + ((char)keyCode).ToString () +
 								tWord.text.Substring (currentIndexOfSen + 1, tWord.text.Length - currentIndexOfSen - 1);
 						}
 					}
 				}
 
 
-				if (showCount == 1) {
+				if (blankCount == 1) {
 					if (tWord.text.ToLower () == originContent.ToLower ()) {
 						if (StudyState == STATE_GUESS) {
                             PlaySound(0);
@@ -1658,32 +1657,32 @@ public class study : MonoBehaviour {
 
     private void SetMemByType(int memType) {
         Global.Log ("Mem nums :" + AppData.CurrentWord.MemList.Count);
-                if (memType == MEM_BY_WORD_TYPE_2) { //3 词素法
-                    AppData.Mnemonic tmpm = GetMemByType(MEM_BY_WORD_TYPE_2);
+                if (memType == MEM_BY_WORD_TYPE) { //3 词素法
+                    AppData.Mnemonic tmpm = GetMemByType(MEM_BY_WORD_TYPE);
                     if (tmpm != null) {
                         AppData.CurrentWord.UseMemId = tmpm.Id;
                         tMemTitle.text = "词素法:";
                         tMemTip.text = tmpm.Context;
                         return;
                     }
-                } else if (memType == MEM_BY_HOMONYM_TYPE_1) { //1 谐音法
-                    AppData.Mnemonic tmpm = GetMemByType(MEM_BY_HOMONYM_TYPE_1);
+                } else if (memType == MEM_BY_HOMONYM_TYPE) { //1 谐音法
+                    AppData.Mnemonic tmpm = GetMemByType(MEM_BY_HOMONYM_TYPE);
                     if (tmpm != null) {
                         AppData.CurrentWord.UseMemId = tmpm.Id;
                         tMemTitle.text = "谐音法:";
                         tMemTip.text = tmpm.Context;
                         return;
                     }
-                } else if (memType == MEM_BY_ASSOCIATION_TYPE_3) { //2 联想法
-                    AppData.Mnemonic tmpm = GetMemByType(MEM_BY_ASSOCIATION_TYPE_3);
+                } else if (memType == MEM_BY_ASSOCIATION_TYPE) { //2 联想法
+                    AppData.Mnemonic tmpm = GetMemByType(MEM_BY_ASSOCIATION_TYPE);
                     if (tmpm != null) {
                         AppData.CurrentWord.UseMemId = tmpm.Id;
                         tMemTitle.text = "联想法:";
                         tMemTip.text = tmpm.Context;
                         return;
                     }
-                } else if (memType == MEM_BY_SIMILE_TYPE_3) { //4 类比法
-                    AppData.Mnemonic tmpm = GetMemByType(MEM_BY_SIMILE_TYPE_3);
+                } else if (memType == MEM_BY_SIMILE_TYPE) { //4 类比法
+                    AppData.Mnemonic tmpm = GetMemByType(MEM_BY_SIMILE_TYPE);
                     if (tmpm != null) {
                         AppData.CurrentWord.UseMemId = tmpm.Id;
                         tMemTitle.text = "类比法:";
@@ -1709,36 +1708,36 @@ public class study : MonoBehaviour {
                         }
                     }
                 } else if (memType == 0) {
-                    AppData.Mnemonic m = GetMemByType(MEM_BY_WORD_TYPE_2);
+                    AppData.Mnemonic m = GetMemByType(MEM_BY_WORD_TYPE);
                     if (m != null) {
                         AppData.CurrentWord.UseMemId = m.Id;
                         tMemTitle.text = "词素法:";
                         tMemTip.text = m.Context;
-                        ClickMemButton(MEM_BY_WORD_TYPE_2);
+                        ClickMemButton(MEM_BY_WORD_TYPE);
                         return;
                     } else {
-                        m = GetMemByType(MEM_BY_SIMILE_TYPE_3);
+                        m = GetMemByType(MEM_BY_SIMILE_TYPE);
                         if (m != null) {
                             AppData.CurrentWord.UseMemId = m.Id;
                             tMemTitle.text = "类比法:";
                             tMemTip.text = m.Context;
-                            ClickMemButton(MEM_BY_SIMILE_TYPE_3);
+                            ClickMemButton(MEM_BY_SIMILE_TYPE);
                             return;
                         } else {
-                            m = GetMemByType(MEM_BY_ASSOCIATION_TYPE_3);
+                            m = GetMemByType(MEM_BY_ASSOCIATION_TYPE);
                             if (m != null) {
                                 AppData.CurrentWord.UseMemId = m.Id;
                                 tMemTitle.text = "联想法:";
                                 tMemTip.text = m.Context;
-                                ClickMemButton(MEM_BY_ASSOCIATION_TYPE_3);
+                                ClickMemButton(MEM_BY_ASSOCIATION_TYPE);
                                 return;
                             } else {
-                                m = GetMemByType(MEM_BY_HOMONYM_TYPE_1);
+                                m = GetMemByType(MEM_BY_HOMONYM_TYPE);
                                 if (m != null) {
                                     AppData.CurrentWord.UseMemId = m.Id;
                                     tMemTitle.text = "谐音法:";
                                     tMemTip.text = m.Context;
-                                    ClickMemButton(MEM_BY_HOMONYM_TYPE_1);
+                                    ClickMemButton(MEM_BY_HOMONYM_TYPE);
                                     return;
                                 }
                             }
@@ -1755,26 +1754,26 @@ public class study : MonoBehaviour {
             NoClickMemButton (CurrentMemButtonId);
             CurrentMemButtonId = memType;
             switch (memType) {
-                case 4:
+                case MEM_BY_SIMILE_TYPE:
                     bMemA.interactable = false;
                     break;
 
-                case 2:
+                case MEM_BY_ASSOCIATION_TYPE:
                     bMemC.interactable = false;
                     break;
 
-                case 1:
+                case MEM_BY_HOMONYM_TYPE:
                     bMemH.interactable = false;
                     break;
 
-                case 3:
+                case MEM_BY_WORD_TYPE:
                     bMemM.interactable = false;
                     break;
 
-                case 5:
+                case MEM_BY_NET_TYPE:
                     break;
 
-                case 6:
+                case MEM_BY_USER_TYPE:
                     break;
             }
     }
@@ -1785,16 +1784,16 @@ public class study : MonoBehaviour {
         if(Global.FirstMem == 0) {
             Global.FirstMem = 1;
         }
-                AppData.Mnemonic memSelect = GetMemByType(MEM_BY_SIMILE_TYPE_3);
+                AppData.Mnemonic memSelect = GetMemByType(MEM_BY_SIMILE_TYPE);
                 if (memSelect != null) {
             AppData.CurrentWord.UseMemId = memSelect.Id;
                     memSelect.Used ++;
             SelectMemId = memSelect.Id;
         }
-            ClickMemButton(MEM_BY_SIMILE_TYPE_3);
-            SetMemByType(MEM_BY_SIMILE_TYPE_3);
+            ClickMemButton(MEM_BY_SIMILE_TYPE);
+            SetMemByType(MEM_BY_SIMILE_TYPE);
 
-        UserClickMemType = MEM_BY_SIMILE_TYPE_3;
+        UserClickMemType = MEM_BY_SIMILE_TYPE;
 
     }
     void OnMemCClick() {
@@ -1803,16 +1802,16 @@ public class study : MonoBehaviour {
         if(Global.FirstMem == 0) {
             Global.FirstMem = 1;
         }
-                AppData.Mnemonic memSelect = GetMemByType(MEM_BY_ASSOCIATION_TYPE_3);
+                AppData.Mnemonic memSelect = GetMemByType(MEM_BY_ASSOCIATION_TYPE);
                 if (memSelect != null) {
             AppData.CurrentWord.UseMemId = memSelect.Id;
                     memSelect.Used ++;
             SelectMemId = memSelect.Id;
         }
-            ClickMemButton(MEM_BY_ASSOCIATION_TYPE_3);
-            SetMemByType(MEM_BY_ASSOCIATION_TYPE_3);
+            ClickMemButton(MEM_BY_ASSOCIATION_TYPE);
+            SetMemByType(MEM_BY_ASSOCIATION_TYPE);
 
-        UserClickMemType = MEM_BY_ASSOCIATION_TYPE_3;
+        UserClickMemType = MEM_BY_ASSOCIATION_TYPE;
     }
     void OnMemHClick() {
         OnClick("memh");
@@ -1820,16 +1819,16 @@ public class study : MonoBehaviour {
         if(Global.FirstMem == 0) {
             Global.FirstMem = 1;
         }
-                AppData.Mnemonic memSelect = GetMemByType(MEM_BY_HOMONYM_TYPE_1);
+                AppData.Mnemonic memSelect = GetMemByType(MEM_BY_HOMONYM_TYPE);
                 if (memSelect != null) {
             AppData.CurrentWord.UseMemId = memSelect.Id;
                     memSelect.Used ++;
             SelectMemId = memSelect.Id;
         }
-            ClickMemButton(MEM_BY_HOMONYM_TYPE_1);
-            SetMemByType(MEM_BY_HOMONYM_TYPE_1);
+            ClickMemButton(MEM_BY_HOMONYM_TYPE);
+            SetMemByType(MEM_BY_HOMONYM_TYPE);
 
-        UserClickMemType = MEM_BY_HOMONYM_TYPE_1;
+        UserClickMemType = MEM_BY_HOMONYM_TYPE;
     }
     void OnMemMClick() {
         OnClick("memm");
@@ -1837,16 +1836,16 @@ public class study : MonoBehaviour {
         if(Global.FirstMem == 0) {
             Global.FirstMem = 1;
         }
-                AppData.Mnemonic memSelect = GetMemByType(MEM_BY_WORD_TYPE_2);
+                AppData.Mnemonic memSelect = GetMemByType(MEM_BY_WORD_TYPE);
                 if (memSelect != null) {
             AppData.CurrentWord.UseMemId = memSelect.Id;
                     memSelect.Used ++;
             SelectMemId = memSelect.Id;
         }
-            ClickMemButton(MEM_BY_WORD_TYPE_2);
-            SetMemByType(MEM_BY_WORD_TYPE_2);
+            ClickMemButton(MEM_BY_WORD_TYPE);
+            SetMemByType(MEM_BY_WORD_TYPE);
 
-        UserClickMemType = MEM_BY_WORD_TYPE_2;
+        UserClickMemType = MEM_BY_WORD_TYPE;
     }
 
 
@@ -1867,7 +1866,7 @@ public class study : MonoBehaviour {
         int itemIndex = 0;
         for (int j = 0; j < AppData.CurrentWord.MemList.Count; j ++) {
             if(AppData.CurrentWord.MemList[j].IsShared || AppData.CurrentWord.MemList[j].UserId == Global.User.UserId) {
-                if (AppData.CurrentWord.MemList [j].MemType == 5) {
+                if (AppData.CurrentWord.MemList [j].MemType == MEM_BY_NET_TYPE) {
                     MemNList.Add (AppData.CurrentWord.MemList [j]);
                     AddItemToMemN (itemIndex, AppData.CurrentWord.MemList [j]);
                     itemIndex++;
@@ -2007,7 +2006,7 @@ public class study : MonoBehaviour {
             tmpMem.UserId = Global.User.UserId;
             tmpMem.Used = 1;
             tmpMem.OldUsed = 1;
-            tmpMem.MemType = 5;
+            tmpMem.MemType = MEM_BY_NET_TYPE;
             tmpMem.UserName = Global.User.UserName;
             tmpMem.NickName = Global.User.NickName;
             AppData.CurrentWord.MemList.Add (tmpMem);
@@ -2070,28 +2069,28 @@ public class study : MonoBehaviour {
 
     void NoClickMemButton(int memType) {
                 switch (memType) {
-                    case 4:
+                    case MEM_BY_SIMILE_TYPE:
                         bMemA.interactable = true;
                         break;
 
-                    case 2:
+                    case MEM_BY_ASSOCIATION_TYPE:
                         bMemC.interactable = true;
                         break;
 
-                    case 1:
+                    case MEM_BY_HOMONYM_TYPE:
                         bMemH.interactable = true;
                         break;
 
-                    case 3:
+                    case MEM_BY_WORD_TYPE:
                         bMemM.interactable = true;
                         break;
 
-                    case 5:
+                    case MEM_BY_NET_TYPE:
                         bMemN.interactable = true;
 
                         break;
 
-                    case 6:
+                    case MEM_BY_USER_TYPE:
                         bMemU.interactable = true;
                         break;
                 }
@@ -2270,7 +2269,7 @@ public class study : MonoBehaviour {
                     }
                     goChars[i].GetComponent<RectTransform>().localScale = new Vector3(1, 1, 1);
 
-                goChars[i].GetComponent<RectTransform>().sizeDelta = new Vector2(WList[i] + 0, 100);
+                goChars[i].GetComponent<RectTransform>().sizeDelta = new Vector2(WList[i], 100);
                 goChars[i].GetComponent<RectTransform>().SetParent(pWord.transform.
                                                                     GetComponent<RectTransform>(), false);
 
@@ -2305,23 +2304,23 @@ public class study : MonoBehaviour {
                 Text tmpText = null;
                 if ((i >= di.IpaStart) && (i <= di.IpaEnd)) {
                 if(isSingleLine == 1) {
-                tmpText = (Text)Instantiate(Resources.Load<Text>("StudyIpaCharSingleLine"));
+                tmpText = Instantiate(Resources.Load<Text>("StudyIpaCharSingleLine"));
                 } else if(isDoubleLine == 1) {
-                tmpText = (Text)Instantiate(Resources.Load<Text>("StudyIpaCharDoubleLine"));
+                tmpText = Instantiate(Resources.Load<Text>("StudyIpaCharDoubleLine"));
                 } else {
-                tmpText = (Text)Instantiate(Resources.Load<Text>("StudyIpaChar"));
+                tmpText = Instantiate(Resources.Load<Text>("StudyIpaChar"));
                 }
                 } else {
                 if(isSingleLine == 1) {
-                tmpText = (Text)Instantiate(Resources.Load<Text>("StudyCharSingleLine"));
+                tmpText = Instantiate(Resources.Load<Text>("StudyCharSingleLine"));
                 } else if(isDoubleLine == 1) {
-                tmpText = (Text)Instantiate(Resources.Load<Text>("StudyCharDoubleLine"));
+                tmpText = Instantiate(Resources.Load<Text>("StudyCharDoubleLine"));
                 } else {
-                tmpText = (Text)Instantiate(Resources.Load<Text>("StudyChar"));
+                tmpText = Instantiate(Resources.Load<Text>("StudyChar"));
                 }
                 }
                 tmpText.text = di.Divide[i].ToString();
-                float cw = tmpText.GetComponent<Text>().preferredWidth + 2;
+                float cw = tmpText.preferredWidth + 2;
                 tmpText.GetComponent<RectTransform>().sizeDelta = new Vector2(cw, 100);
                 tmpText.GetComponent<RectTransform>().anchoredPosition = new Vector2(w, 0);
                 tmpText.GetComponent<RectTransform>().SetParent(go.transform.GetComponent<RectTransform>(), false);
@@ -2332,9 +2331,9 @@ public class study : MonoBehaviour {
             }
 
         if (di.Ipa != "") {
-            Text text = (Text)Instantiate(Resources.Load<Text>("StudyIpa"));
+            Text text = Instantiate(Resources.Load<Text>("StudyIpa"));
             text.text = "/" + di.Ipa + "/";
-            float cw = text.GetComponent<Text>().preferredWidth + 2;
+            float cw = text.preferredWidth + 2;
             text.GetComponent<RectTransform>().sizeDelta = new Vector2(cw, 100);
             text.GetComponent<RectTransform>().anchoredPosition = new Vector2(ipaWStart, BLANK_WIDTH);
             text.GetComponent<RectTransform>().SetParent(go.transform.GetComponent<RectTransform>(), false);
@@ -2414,8 +2413,8 @@ public class study : MonoBehaviour {
         }
 
         float w = 0;
-        foreach (float i in WList) {
-            w += i;
+        foreach (float charWidth in WList) {
+            w += charWidth;
         }
 
         float pos = -(w / 2);
@@ -2484,23 +2483,23 @@ public class study : MonoBehaviour {
                 Text tmpText = null;
                 if((i >= di.IpaStart) && (i <= di.IpaEnd)){
                 if(isSingleLine == 1) {
-                tmpText = (Text)Instantiate(Resources.Load<Text>("StudyIpaCharSingleLine"));
+                tmpText = Instantiate(Resources.Load<Text>("StudyIpaCharSingleLine"));
                 } else if(isDoubleLine == 1) {
-                tmpText = (Text)Instantiate(Resources.Load<Text>("StudyIpaCharDoubleLine"));
+                tmpText = Instantiate(Resources.Load<Text>("StudyIpaCharDoubleLine"));
                 } else {
-                tmpText = (Text)Instantiate(Resources.Load<Text>("StudyIpaChar"));
+                tmpText = Instantiate(Resources.Load<Text>("StudyIpaChar"));
                 }
                 } else {
                 if(isSingleLine == 1) {
-                tmpText = (Text)Instantiate(Resources.Load<Text>("StudyCharSingleLine"));
+                tmpText = Instantiate(Resources.Load<Text>("StudyCharSingleLine"));
                 } else if(isDoubleLine == 1) {
-                tmpText = (Text)Instantiate(Resources.Load<Text>("StudyCharDoubleLine"));
+                tmpText = Instantiate(Resources.Load<Text>("StudyCharDoubleLine"));
                 } else {
-                tmpText = (Text)Instantiate(Resources.Load<Text>("StudyChar"));
+                tmpText = Instantiate(Resources.Load<Text>("StudyChar"));
                 }
                 }
                 tmpText.text = di.Divide[i].ToString();
-                float cw = tmpText.GetComponent<Text>().preferredWidth + 2;
+                float cw = tmpText.preferredWidth + 2;
                 tmpText.GetComponent<RectTransform>().sizeDelta = new Vector2(cw, 100);
                 tmpText.GetComponent<RectTransform>().anchoredPosition = new Vector2(w, 0);
                 tmpText.GetComponent<RectTransform>().SetParent(go.transform.GetComponent<RectTransform>(), false);
