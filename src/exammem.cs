@@ -194,7 +194,7 @@ public class exammem : MonoBehaviour {
         PageList.Clear();
         PageInfo pageinfo = new PageInfo();
         pageinfo.Tip = "第一次使用Memoryer背单词软件的用户，使用前需要进行记忆特征测试。\n由于每个人的大脑发育状况、背景经验、机械记忆、联想加工、语音和视觉编码能力、\n抗干扰能力、记忆策略、分类整理方式、提取的能力不同，\n由此决定了Memoryer用户所使用的记忆引擎彼此也不尽相同。\n\n利用记忆特征测试，Memoryer为每一个学习者定制了个性化多核记忆引擎IMME。\n（点击屏幕进入下一页）";
-        pageinfo.PageMode = 2;
+        pageinfo.PageMode = MODE_PRESS;
         PageList.Add(pageinfo);
 
         pageinfo = new PageInfo();
@@ -204,12 +204,12 @@ public class exammem : MonoBehaviour {
 
         pageinfo = new PageInfo();
         pageinfo.Tip = "请保持专注，设法用你自己的技巧，记住每个人物的英文名字\n在本测试完毕之后将要求您从3个选项之中选择拼写正确的\n准备好后，请点击屏幕开始";
-        pageinfo.PageMode = 2;
+        pageinfo.PageMode = MODE_PRESS;
         PageList.Add(pageinfo);
 
         pageinfo = new PageInfo();
         pageinfo.Tip = "Zeus\n宙斯";
-        pageinfo.PageMode = 7;
+        pageinfo.PageMode = MODE_PIC;
         pageinfo.pic = "zeus";
         pageinfo.VoiceWord = "zeus";
         pageinfo.Sec = 15;
@@ -217,7 +217,7 @@ public class exammem : MonoBehaviour {
 
         pageinfo = new PageInfo();
         pageinfo.Tip = "Medusa\n美杜莎";
-        pageinfo.PageMode = 7;
+        pageinfo.PageMode = MODE_PIC;
         pageinfo.pic = "medusa";
         pageinfo.VoiceWord = "medusa";
         pageinfo.Sec = 20;
@@ -225,7 +225,7 @@ public class exammem : MonoBehaviour {
 
         pageinfo = new PageInfo();
         pageinfo.Tip = "Prometheus\n普罗米修斯";
-        pageinfo.PageMode = 7;
+        pageinfo.PageMode = MODE_PIC;
         pageinfo.pic = "prometheus";
         pageinfo.VoiceWord = "prometheus";
         pageinfo.Sec = 30;
@@ -233,7 +233,7 @@ public class exammem : MonoBehaviour {
 
         pageinfo = new PageInfo();
         pageinfo.Tip = "Mnemosyne\n记忆女神(谟涅摩叙涅)";
-        pageinfo.PageMode = 7;
+        pageinfo.PageMode = MODE_PIC;
         pageinfo.pic = "mnemosyne";
         pageinfo.VoiceWord = "mnemosyne";
         pageinfo.Sec = 40;
@@ -280,7 +280,7 @@ public class exammem : MonoBehaviour {
         pageinfo = new PageInfo();
         pageinfo.Tip = "请在10秒内正确拼写下列单词:\n魔法师";
         pageinfo.PageMode = MODE_SPELL;
-        pageinfo.Sec = MODE_START;
+        pageinfo.Sec = 10;
         pageinfo.VoiceWord = "circe";
         PageList.Add(pageinfo);
         pageinfo = new PageInfo();
@@ -330,7 +330,7 @@ public class exammem : MonoBehaviour {
         pageinfo = new PageInfo();
         pageinfo.Tip = "请在10秒内正确拼写下列单词:\n水神";
         pageinfo.PageMode = MODE_SPELL;
-        pageinfo.Sec = MODE_START;
+        pageinfo.Sec = 10;
         pageinfo.VoiceWord = "oceanus";
         PageList.Add(pageinfo);
         
@@ -381,7 +381,7 @@ public class exammem : MonoBehaviour {
         pageinfo = new PageInfo();
         pageinfo.Tip = "请在10秒内正确拼写下列单词:\n过剩的，剩余的";
         pageinfo.PageMode = MODE_SPELL;
-        pageinfo.Sec = MODE_START;
+        pageinfo.Sec = 10;
         pageinfo.VoiceWord = "surplus";
         PageList.Add(pageinfo);
         
@@ -432,7 +432,7 @@ public class exammem : MonoBehaviour {
         pageinfo = new PageInfo();
         pageinfo.Tip = "请在10秒内正确拼写下列单词:\n固若金汤的，无法攻破的";
         pageinfo.PageMode = MODE_SPELL;
-        pageinfo.Sec = MODE_START;
+        pageinfo.Sec = 10;
         pageinfo.VoiceWord = "impregnable";
         PageList.Add(pageinfo);
         pageinfo = new PageInfo();
@@ -476,7 +476,7 @@ public class exammem : MonoBehaviour {
         pageinfo = new PageInfo();
         pageinfo.Tip = "请在10秒内正确拼写下列单词:\n美丽";
         pageinfo.PageMode = MODE_SPELL;
-        pageinfo.Sec = MODE_START;
+        pageinfo.Sec = 10;
         pageinfo.VoiceWord = "metis";
         PageList.Add(pageinfo);
         pageinfo = new PageInfo();
@@ -518,7 +518,7 @@ public class exammem : MonoBehaviour {
         pageinfo = new PageInfo();
         pageinfo.Tip = "请在10秒内正确拼写下列单词:\n死神";
         pageinfo.PageMode = MODE_SPELL;
-        pageinfo.Sec = MODE_START;
+        pageinfo.Sec = 10;
         pageinfo.VoiceWord = "thanatos";
         PageList.Add(pageinfo);
         pageinfo = new PageInfo();
@@ -800,7 +800,7 @@ public class exammem : MonoBehaviour {
         int judge = Random.Range(1,3);
         if(type == 1){
             int right_answer = x + y;
-            for (; x + y == rand_answer; ) {
+            while (x + y == rand_answer) {
                 rand_answer = Random.Range(1,15);
             }
             if(judge == 1){
@@ -816,7 +816,7 @@ public class exammem : MonoBehaviour {
         }
         else if(type == 2){
             int right_answer = x - y;
-            for (; x - y == rand_answer; ) {
+            while (x - y == rand_answer) {
                 rand_answer = Random.Range(1,15);
             }
             if(judge == 1){
@@ -1105,16 +1105,16 @@ public class exammem : MonoBehaviour {
 
         //如果是显示成绩
         if(PageList[PageId].PageMode == MODE_SCORE){
-            float error_word = 0;
-            float correct_word = 0;
+            float num_correct_rate = 0;
+            float word_correct_rate = 0;
             if(NumTotalTimes != 0){
-                error_word = (float)(NumTotalTimes - NumErrorTimes) / NumTotalTimes;
+                num_correct_rate = (float)(NumTotalTimes - NumErrorTimes) / NumTotalTimes;
             }
             if(WordTotalTimes != 0){
-                correct_word = (float)(WordTotalTimes - WordErrorTimes) / WordTotalTimes;
+                word_correct_rate = (float)(WordTotalTimes - WordErrorTimes) / WordTotalTimes;
             }
             tIntro.gameObject.SetActive(true);
-            tIntro.text = "测试结束，您的成绩为：\n干扰物正确率为 " + error_word.ToString("P1") + "\n单词正确率为 " + correct_word.ToString("P1") + "\n点击屏幕继续";
+            tIntro.text = "测试结束，您的成绩为：\n干扰物正确率为 " + num_correct_rate.ToString("P1") + "\n单词正确率为 " + word_correct_rate.ToString("P1") + "\n点击屏幕继续";
         }
     }
     
@@ -1124,12 +1124,12 @@ public class exammem : MonoBehaviour {
         Global.User.MemoryTestTime = AppData.MemoryerNow;
 
         double correctrate = 0;
-        double errorrate = 0;
+        double num_correct_rate = 0;
         if(WordTotalTimes != 0){
             correctrate = (double)(WordTotalTimes - WordErrorTimes) / WordTotalTimes;
         }
         if(NumTotalTimes != 0){
-            errorrate = (double)(NumTotalTimes - NumErrorTimes) / NumTotalTimes;
+            num_correct_rate = (double)(NumTotalTimes - NumErrorTimes) / NumTotalTimes;
         }
 
         if(correctrate >= 0.8)
@@ -1270,22 +1270,20 @@ public class exammem : MonoBehaviour {
 
     private void OnClick(string bName){
         if(bName == "bs"){
-            int i = 0;
-            for (i = tAnswer.text.Length - 1; i > -1; i --) {
+            for (int i = tAnswer.text.Length - 1; i > -1; i --) {
                 if(tAnswer.text[i].ToString() != "_"){
                     tAnswer.text = tAnswer.text.Substring(0,i) + "_" + tAnswer.text.Substring(i+1,tAnswer.text.Length - i - 1);
                     break;
                 }
             }
         } else {
-            int keycode = (int)bName[0];
+            int keycode = bName[0];
             if(64 < keycode && keycode < 91){
                 keycode += 32;
             }
             if(96 < keycode && keycode < 123){
-                int i = 0;
                 int empty_count = 0;
-                for (i = 0; i < tAnswer.text.Length; i ++) {
+                for (int i = 0; i < tAnswer.text.Length; i ++) {
                     if(tAnswer.text[i] == '_'){
                         empty_count ++;
                         if(empty_count == 1){

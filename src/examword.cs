@@ -160,7 +160,7 @@ public class examword : MonoBehaviour {
 		tWord.gameObject.SetActive(false);
 		tExplain.gameObject.SetActive(false);
 		tCount.gameObject.SetActive(false);
-		pBoard.gameObject.SetActive(false);
+		pBoard.SetActive(false);
 
 		pQuit.SetActive(false);
 	}	
@@ -208,11 +208,11 @@ public class examword : MonoBehaviour {
 				} 
 				else
 				{
-					int p = word.SenList[i].Eng.ToLower().Replace("[", "").Replace("]", "").IndexOf(word.Word.ToLower()); //左方括号和右方括号都不用大小写。
-					if(p != -1)
+					int wordPos = word.SenList[i].Eng.ToLower().Replace("[", "").Replace("]", "").IndexOf(word.Word.ToLower()); //左方括号和右方括号都不用大小写。
+					if(wordPos != -1)
 					{
-						senStartIndex.Add(p);
-						senEndIndex.Add(p + word.Word.Length - 1); //这个结束下标值为单词在句子中的开始下标值加上单词长度再减1
+						senStartIndex.Add(wordPos);
+						senEndIndex.Add(wordPos + word.Word.Length - 1); //这个结束下标值为单词在句子中的开始下标值加上单词长度再减1
 						chn = word.SenList[i].Chn.Replace("[", "").Replace("]", "");
 						sen = word.SenList[i].Eng.Replace("[", "").Replace("]", "");
 						senNumber = i;
@@ -333,7 +333,7 @@ public class examword : MonoBehaviour {
 			tIntro.gameObject.SetActive(true);
 			int num = WordNum + ExplainNum + ListenNum;
 			int right = WordRight + ExplainRight + ListenRight;
-			float per = (float)right/(float)num;
+			float per = (float)right/num;
 			tIntro.text = "总计测试单词数量为：" + num + "个\n其中正确数量为：" + right + "个\n正确率为：" + per.ToString("P1") + "\n点击屏幕结束测试";
 			return ;
 		}
@@ -374,10 +374,9 @@ public class examword : MonoBehaviour {
 			tWord.gameObject.SetActive(true);
 			tExplain.gameObject.SetActive(true);
 			tSec.gameObject.SetActive(true);
-			int TestWordIdTmp = TestWordId + 1;
-			tCount.text = "题目 - " + TestWordIdTmp + "/" + TestWordList.Count;
+			tCount.text = "题目 - " + (TestWordId + 1) + "/" + TestWordList.Count;
 			tCount.gameObject.SetActive(true);
-			pBoard.gameObject.SetActive(true);
+			pBoard.SetActive(true);
 			StartCoroutine("SecCount");
 		}		
 	}
@@ -779,31 +778,35 @@ public class examword : MonoBehaviour {
 			}
 		}
 	}
-	void GetIndexOfSen(List<int> strSenLeftIndex, string strSen, char charBrack)//取得句子中的"["所在下标。
+	void GetIndexOfSen(List<int> indices, string sen, char bracket)//取得句子中bracket所在下标。
 	{
-		for(int i = 0; i < strSen.Length; i++)
+		for(int i = 0; i < sen.Length; i++)
 		{
-			if(strSen[i] == charBrack) strSenLeftIndex.Add(i);
+			if(sen[i] == bracket) indices.Add(i);
 		}
 	}
 	int CheckSenBracket(string sen){//取得句子中左括号和右括号的匹配关系
-		int b = 0;
+		int inBracket = 0;
 		for(int i=0;i<sen.Length;i++){
 			char ch = sen[i];
 			if(ch == '[')
 			{
-				if(b == 0) b = 1;
+				if(inBracket == 0) inBracket = 1;
 				else return -1;
 			}
 			if(ch == ']')
 			{
-				if(b == 1) b = 0;
+				if(inBracket == 1) inBracket = 0;
 				else return -2;
 			}
 		}
-		if(b == 1) return -3;
+		if(inBracket == 1) return -3;
 		return 0;
 	}
 	bool IsLetter(string input)//string to string匹配
-	　　{　　  string temp = "^[A-Za-z]+$";　　  Regex re = new Regex(temp);　　  return re.IsMatch(input);　　}
+	{
+		string pattern = "^[A-Za-z]+$";
+		Regex re = new Regex(pattern);
+		return re.IsMatch(input);
+	}
 }

@@ -2544,10 +2544,10 @@ public class study : MonoBehaviour {
 		return regex.IsMatch(input); 
 	}
 
-	private void GetIndexOfSen(List<int> strSenLeftIndex, string strSen, char charBrack) {
-		for (int i = 0; i < strSen.Length; i ++) {
-			if (strSen [i] == charBrack) {
-				strSenLeftIndex.Add (i);
+	private void GetIndexOfSen(List<int> indices, string sen, char bracket) {
+		for (int i = 0; i < sen.Length; i ++) {
+			if (sen [i] == bracket) {
+				indices.Add (i);
 			}
 		}
 	}
