@@ -47,11 +47,11 @@ public class WordSort
     }
 
     //排序
-    public static int InitWord(AppData.LessonInfo ctLesson, int mEngine)
+    public static int InitWord(AppData.LessonInfo lesson, int memoryEngine)
     {
         // Replaces all previous state; the queues from earlier calls are discarded.
-        CurrentLesson = ctLesson;
-        MemoryEngine = mEngine;
+        CurrentLesson = lesson;
+        MemoryEngine = memoryEngine;
         WordQueue = new List<int>();
         TmpWordList = new List<TmpWordInfo>();
         // No completed words yet means a first pass. Otherwise the full word list is queued, with
@@ -64,22 +64,22 @@ public class WordSort
             // keeps 0, the full-word-list path.
             if (CurrentLesson.StudyLoop > 0) {
                 // 自选遍数从0开始
-                if (CurrentLesson.BoxId == 0 || CurrentLesson.BoxId == 1 || CurrentLesson.BoxId == 2 || CurrentLesson.BoxId == 3) {
+                if (CurrentLesson.BoxId == 0 || CurrentLesson.BoxId == 1 || CurrentLesson.BoxId == Global.LSTATUS_WHITE || CurrentLesson.BoxId == Global.LSTATUS_YELLOW) {
                     lessonLogic = 0;
-                } else if (CurrentLesson.BoxId == 4 || CurrentLesson.BoxId == 5) {
+                } else if (CurrentLesson.BoxId == Global.LSTATUS_GREEN || CurrentLesson.BoxId == Global.LSTATUS_BLUE) {
                     lessonLogic = 1;
                 }
             } else {
                 // 闯关
-                if (CurrentLesson.BookType == 0) {
+                if (CurrentLesson.BookType == Global.BOOKTYPE_FOLLOW) {
                     // 基础
                     lessonLogic = 0;
-                } else if (CurrentLesson.BookType == 1) {
+                } else if (CurrentLesson.BookType == Global.BOOKTYPE_QUICK) {
                     // 扩展
-                    if (CurrentLesson.BoxId == 2 || CurrentLesson.BoxId == 3) {
+                    if (CurrentLesson.BoxId == Global.LSTATUS_WHITE || CurrentLesson.BoxId == Global.LSTATUS_YELLOW) {
                         // 0遍学习
                         lessonLogic = 0;
-                    } else if (CurrentLesson.BoxId == 4 || CurrentLesson.BoxId == 5) {
+                    } else if (CurrentLesson.BoxId == Global.LSTATUS_GREEN || CurrentLesson.BoxId == Global.LSTATUS_BLUE) {
                         // 5遍学习
                         lessonLogic = 1;
                     }
@@ -90,52 +90,52 @@ public class WordSort
                 // 为了避免可能出现相邻的情况，在这里进行一个洗牌算法(打乱顺序)
                 System.Random rand = new System.Random();
                 // Difficult words come first, then focus words; an id in both lists appears twice.
-                List<int> lst = new List<int>();
+                List<int> priorityIds = new List<int>();
                 foreach (int wid in CurrentLesson.DifficultVocabulary) {
-                    lst.Add(wid);
+                    priorityIds.Add(wid);
                 }
                 foreach (int wid in CurrentLesson.FocusList) {
-                    lst.Add(wid);
+                    priorityIds.Add(wid);
                 }
-                List<int> v = new List<int>();
-                int count = lst.Count;
+                List<int> order = new List<int>();
+                int count = priorityIds.Count;
                 // Builds a random permutation of indices by redrawing until an unused index comes
                 // up. For count 3, the draws 2, 2 (redrawn), 0, 1 give the order 2, 0, 1. Redraws
                 // grow as the list fills, so the cost rises quickly with count.
                 for (int i = 0; i < count; i++) {
-                    int t = rand.Next(count);
-                    while (v.IndexOf(t) != -1) {
-                        t = rand.Next(count);    
+                    int pick = rand.Next(count);
+                    while (order.IndexOf(pick) != -1) {
+                        pick = rand.Next(count);    
                     }
-                    v.Add(t);
+                    order.Add(pick);
                 }
-                foreach (int i in v) {
+                foreach (int i in order) {
                     TmpWordInfo wordInfo = new TmpWordInfo();
-                    wordInfo.WordId = lst[i];
+                    wordInfo.WordId = priorityIds[i];
                     // Only one TmpWordInfo is kept per id, even when the id is queued twice.
                     if (GetWordInfo(wordInfo.WordId) == null) {
                         TmpWordList.Add(wordInfo);
                     }
-                    WordQueue.Add(lst[i]);
+                    WordQueue.Add(priorityIds[i]);
                 }
             } else {
-                /// 0遍词汇测试
-                /// 1遍学习模式；||1遍5次测试模式
+                // 0遍词汇测试
+                // 1遍学习模式；||1遍5次测试模式
                 /// 以及,0遍新词学习+xx测试，是没有困词的
                 // 为了避免可能出现相邻的情况，在这里进行一个洗牌算法(打乱顺序)
                 System.Random rand = new System.Random();
-                List<int> v = new List<int>();
+                List<int> order = new List<int>();
                 // Queues every word of the lesson once, in shuffled order.
                 int count = CurrentLesson.WordList.Count;
                 for (int i = 0; i < count; i++) {
-                    int t = rand.Next(count);
-                    while ( v.IndexOf(t) != -1) {
-                        t = rand.Next(count);
+                    int pick = rand.Next(count);
+                    while ( order.IndexOf(pick) != -1) {
+                        pick = rand.Next(count);
                     }
-                    v.Add(t);
+                    order.Add(pick);
                 }
                 // 创建队列表
-                foreach (int i in v) {
+                foreach (int i in order) {
                     TmpWordInfo wordInfo = new TmpWordInfo();
                     wordInfo.WordId = CurrentLesson.WordList[i].WordId;
                     if (GetWordInfo(wordInfo.WordId) == null) {
@@ -150,17 +150,17 @@ public class WordSort
             
             //增量
             System.Random rand = new System.Random();
-            List<int> v = new List<int>();
+            List<int> order = new List<int>();
             int count = CurrentLesson.WordList.Count;
             for (int i = 0; i < count; i++) {
-                int t = rand.Next(count);
-                while (v.IndexOf(t) != -1) {
-                    t = rand.Next(count);
+                int pick = rand.Next(count);
+                while (order.IndexOf(pick) != -1) {
+                    pick = rand.Next(count);
                 }
-                v.Add(t);
+                order.Add(pick);
             }
             // 词队列表
-            foreach (int i in v) { 
+            foreach (int i in order) { 
                 TmpWordInfo wordInfo = new TmpWordInfo();
                 wordInfo.WordId = CurrentLesson.WordList[i].WordId;
                 if (GetWordInfo(wordInfo.WordId) == null) {
@@ -173,31 +173,29 @@ public class WordSort
             {
                 // Second pass: difficult and focus ids, shuffled, are each pushed to the front, so
                 // the last one drawn ends up first.
-                List<int> lst = new List<int>();
+                List<int> priorityIds = new List<int>();
                 foreach (int wid in CurrentLesson.DifficultVocabulary) {
-                    lst.Add(wid);
+                    priorityIds.Add(wid);
                 }
                 foreach (int wid in CurrentLesson.FocusList) {
-                    lst.Add(wid);
+                    priorityIds.Add(wid);
                 }
-                v = new List<int>();
-                count = lst.Count;
+                order = new List<int>();
+                count = priorityIds.Count;
                 for (int i = 0; i < count; i++) {
-                    int t = rand.Next(count);
-                    while (v.IndexOf(t) != -1) {
-                        t = rand.Next(count);
+                    int pick = rand.Next(count);
+                    while (order.IndexOf(pick) != -1) {
+                        pick = rand.Next(count);
                     }
-                    v.Add(t);
+                    order.Add(pick);
                 }
-                foreach (int i in v) {
-                    TmpWordInfo wordInfo = new TmpWordInfo();
-                    wordInfo.WordId = lst[i];
+                foreach (int i in order) {
                     if (WordQueue.Count == 1) {
-                        WordQueue.Insert(0, lst[i]);
-                    } else if (WordQueue[0] != lst[i]) {
-                        WordQueue.Insert(0, lst[i]);
+                        WordQueue.Insert(0, priorityIds[i]);
+                    } else if (WordQueue[0] != priorityIds[i]) {
+                        WordQueue.Insert(0, priorityIds[i]);
                     } else {
-                        WordQueue.Insert(2, lst[i]);
+                        WordQueue.Insert(2, priorityIds[i]);
                     }
                 }
             }
@@ -227,8 +225,7 @@ public class WordSort
     // 获取下一个单词
     public static int _GetNextWord()
     {
-        int wordId = WordQueue[0];
-        return wordId;
+        return WordQueue[0];
     }
     // 获取单词后续队列的数量
     public static int WordNumAfter(int wordId)
@@ -334,4 +331,4 @@ public class WordSort
         }
         return true;
     }
-};
+}

@@ -71,9 +71,9 @@ public class book : MonoBehaviour
         tmpBookList.Clear();
 
         // clear items
-        GameObject[] tmp = GameObject.FindGameObjectsWithTag("item");
-        Global.Log(tmp.Length);
-        foreach (var item in tmp)
+        GameObject[] oldItems = GameObject.FindGameObjectsWithTag("item");
+        Global.Log(oldItems.Length);
+        foreach (var item in oldItems)
         {
             Destroy(item);
         }
@@ -112,25 +112,25 @@ public class book : MonoBehaviour
     void AddItem(int index, string name, string text)
     {
         // 这个地方使用Resources.Load就能加载了
-        var t = Instantiate(Resources.Load<Toggle>("ListItem"));
-        t.name = name;
-        t.GetComponentInChildren<Text>().text = text;
-        t.GetComponent<RectTransform>().position = new Vector3(0, index * -60);  // 面板上的item仍要更改位置
-        t.GetComponent<RectTransform>().localScale = new Vector3(1, 1, 1);
-        t.GetComponent<RectTransform>().SetParent(listView.transform.GetComponent<RectTransform>(), false);    // 符合modal_item结构
+        var toggle = Instantiate(Resources.Load<Toggle>("ListItem"));
+        toggle.name = name;
+        toggle.GetComponentInChildren<Text>().text = text;
+        toggle.GetComponent<RectTransform>().position = new Vector3(0, index * -60);  // 面板上的item仍要更改位置
+        toggle.GetComponent<RectTransform>().localScale = new Vector3(1, 1, 1);
+        toggle.GetComponent<RectTransform>().SetParent(listView.transform.GetComponent<RectTransform>(), false);    // 符合modal_item结构
 
         if (index == 0)         // 第一个是当前book,那么点亮单选框。
-            t.isOn = true;
+            toggle.isOn = true;
         else
-            t.isOn = false; 
-        t.onValueChanged.AddListener((bool a) =>
+            toggle.isOn = false; 
+        toggle.onValueChanged.AddListener((bool a) =>
         {
-            if (t.isOn)
-                OnBookClick(t.name);
+            if (toggle.isOn)
+                OnBookClick(toggle.name);
         }
 
         );
-        t.group = tgBook;       // 绑定组，使Toggle能够互斥
+        toggle.group = tgBook;       // 绑定组，使Toggle能够互斥
     }
 
     void OnBookClick(string name)

@@ -214,11 +214,11 @@ public class user : MonoBehaviour
             // With both times at zero, maxSec stays 0; the guard avoids dividing by zero and
             // leaves the bar at zero width.
             if (maxSec != 0) {
-                user_valid = ((float)valid_sec / (float)maxSec) * 447f;
+                user_valid = ((float)valid_sec / maxSec) * 447f;
             }
             float user_study = 0;
             if (maxSec != 0) {
-                user_study = ((float)study_sec / (float)maxSec) * 447f;
+                user_study = ((float)study_sec / maxSec) * 447f;
             }
 
             // Without a school, the comparison bars are hidden by zero width; the height stays 30.
@@ -294,27 +294,27 @@ public class user : MonoBehaviour
             maxSec = (int)(maxSec * 1.2);
             float school_valid = 0;
             if (maxSec != 0) {
-                school_valid = ((float)school_valid_sec / (float)maxSec) * 447f;
+                school_valid = ((float)school_valid_sec / maxSec) * 447f;
             }
             float school_study = 0;
             if (maxSec != 0) {
-                school_study = ((float)school_study_sec / (float)maxSec) * 447f;
+                school_study = ((float)school_study_sec / maxSec) * 447f;
             }
             float class_valid = 0;
             if (maxSec != 0) {
-                class_valid = ((float)class_valid_sec / (float)maxSec) * 447f;
+                class_valid = ((float)class_valid_sec / maxSec) * 447f;
             }
             float class_study = 0;
             if (maxSec != 0) {
-                class_study = ((float)class_study_sec / (float)maxSec) * 447f;
+                class_study = ((float)class_study_sec / maxSec) * 447f;
             }
             float user_valid = 0;
             if (maxSec != 0) {
-                user_valid = ((float)valid_sec / (float)maxSec) * 447f;
+                user_valid = ((float)valid_sec / maxSec) * 447f;
             }
             float user_study = 0;
             if (maxSec != 0) {
-                user_study = ((float)study_sec / (float)maxSec) * 447f;
+                user_study = ((float)study_sec / maxSec) * 447f;
             }
 
             iBar1School1.GetComponent<RectTransform>().sizeDelta = new Vector2(
@@ -359,8 +359,7 @@ public class user : MonoBehaviour
         // Start angle in radians. It is not reset between the two sectors, so the second sector
         // continues clockwise after the first.
         float angleStart = 30f * Mathf.PI / 180;
-        float total = 0;
-        total = value1 + value2;
+        float total = value1 + value2;
         List<float> degrees = new List<float>();
         // For example, study_word 30 and complete_word 10 give a total of 40 and slices of 270 and
         // 90 degrees.
@@ -384,7 +383,7 @@ public class user : MonoBehaviour
             // The centre plus cnt + 1 rim points, so 270 degrees gives 272 vertices. A slice under
             // one degree gets cnt 0, two vertices and no triangles, so it does not show.
             Vector3[] vertices = new Vector3[cnt + 3 - 1];
-            vertices[0] = (Vector2)new Vector2(0, 0);
+            vertices[0] = new Vector2(0, 0);
             float radians = 3.1415926f / 180 * degrees[k];
             float radian = 0;
             // Angle step per triangle, so the rim points still span the exact slice angle even
@@ -446,20 +445,20 @@ public class user : MonoBehaviour
         json.Add("pwd", Global.User.PassWord);
         string url = Global.Server + "userdata.php";
         Global.Log("LoadUserData:" + url);
-        WWW wwww = AppData.POST(url, json);
-        if (! string.IsNullOrEmpty(wwww.error)) {
+        WWW www = AppData.POST(url, json);
+        if (! string.IsNullOrEmpty(www.error)) {
             modalWaitting.ClosePanel();
             yield break;
         }
         // Waits for the POST to finish before the reply text is read.
-        yield return wwww;
-        Global.Log("LoadUserData return : " + wwww.text.Trim());
-        if (wwww.text.Trim() == "" || wwww.text == null) {
+        yield return www;
+        Global.Log("LoadUserData return : " + www.text.Trim());
+        if (www.text.Trim() == "" || www.text == null) {
             modalWaitting.ClosePanel();
             yield break;
         }
         JSONNode root = null;
-        try { root = JSON.Parse(wwww.text.Trim()); } catch (System.Exception) { }
+        try { root = JSON.Parse(www.text.Trim()); } catch (System.Exception) { }
         // A reply that is not JSON or any non-zero error code abandons the load, leaving every
         // statistic at its previous value and ShowUserData uncalled.
         int error = root == null ? -1 : root["error"].AsInt;
